@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IPoolableInit
+{
+    void Init(Vector3 position, Quaternion rotation);
+    bool isAvailable();
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum ShipState
+{
+    Setup, 
+    Repair,
+    Moving,
+    Paused,
+    Dying,
+    Dead
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum UIState
+{
+    Nothing,
+    EndPointMove,
+    MidPointMove,
+    Menu
+}

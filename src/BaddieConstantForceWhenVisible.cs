@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class BaddieConstantForceWhenVisible : MonoBehaviour
+{
+
+	public Vector2 direction;
+	private bool isActive;
+
+	void Update ()
+	{
+		if (!isActive) {
+			return;
+		}
+		constantForce.relativeForce = -transform.right * 100f;
+	}
+
+	void OnBecameVisible ()
+	{
+		isActive = true;
+	}
+
+}

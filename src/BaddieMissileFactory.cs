@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BaddieMissileFactory : ObjectPoolFactory<BaddieMissileMove>
+{
+
+	public static BaddieMissileMove GetMissile (Vector3 position, Quaternion rotation)
+	{
+		return Get ("BaddieMissile", position, rotation) as BaddieMissileMove;
+	}
+
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class BossBrain : MonoBehaviour {
+	public MTSSoundManager.AvailableMusic boss_music;
+	protected GameObject go;
+	protected Transform t;
+	protected ShipThrust ship;
+
+	void Awake(){
+		ship = GameObject.Find("Ship").GetComponent<ShipThrust>();
+		go = gameObject; t = transform;
+		MTSSoundManager.instance.BossMusic(boss_music, false);
+	}
+	void OnDestroy(){
+		MTSSoundManager.instance.EndBossMusic();
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ButtonFactory : ObjectPoolFactory<MTSButton> {
+	public static MTSButton GetButton( Vector3 position, Quaternion rotation )
+    {
+        return (MTSButton)ObjectPoolFactory<MTSButton>.Get( "MTSButton", position, rotation );
+    }
+}
