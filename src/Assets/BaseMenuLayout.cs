@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Vectrosity;
 
-public abstract class BaseMenuLayout : MonoBehaviour
+public abstract class BaseMenuLayout : MenuLayout
 {
     public Color lineColour = Color.cyan;
     public float lineThickness = 8;

@@ -140,6 +140,7 @@ public class IntroController : MonoBehaviour {
 		yield return StartCoroutine( SystemsSoundAlarm() );
 		
 		CrowdCannotBreathe();
+		StartCoroutine( LifeSignsDwindle() );
 		
 		yield return StartCoroutine( SelectPilot() );
 		

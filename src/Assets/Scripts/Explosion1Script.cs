@@ -37,6 +37,7 @@ public class Explosion1Script : PoolableMonoBehaviour, IPoolableInit {
 			anim.Play("ExplosionSmall");
 			MTSSoundManager.instance.ExplosionSmall();
 			break;
+		case ExplosionFactory.ExplosionType.NORMAL:
 		case ExplosionFactory.ExplosionType.MEDIUM:
 			anim.Play("ExplosionMedium");
 			MTSSoundManager.instance.ExplosionMedium();

@@ -8,6 +8,7 @@ public class ExplosionFactory : ObjectPoolFactory<Explosion1Script>
 		MEDIUM,
 		LARGE,
 		MASSIVE,
+		NORMAL,
 	}
 
 	public static Explosion1Script GetExplosion(ExplosionType size, Vector3 position, Quaternion rotation)

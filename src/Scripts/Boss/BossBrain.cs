@@ -10,8 +10,10 @@ public class BossBrain : MonoBehaviour {
 		ship = GameObject.Find("Ship").GetComponent<ShipThrust>();
 		go = gameObject; t = transform;
 		MTSSoundManager.instance.BossMusic(boss_music, false);
+		ship.BossPauseMovement();
 	}
 	void OnDestroy(){
 		MTSSoundManager.instance.EndBossMusic();
+		if( ship ) ship.BossUnpauseMovement();
 	}
 }

@@ -148,7 +148,7 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
         return CreateButton(screen_position, Camera.main.pixelHeight * t.roundButtonRadius_ScreenHeight_Ratio, t.menuLineThickness, Style.ROUND, t.menuLineMaterial, colour, text, true, clickDelegate, null, null, 15, false);
     }
 
-    public static MTSButton CreateMenuButton(Vector2 screen_position, string text, ClickDelegate clickDelegate)
+    public static MTSButton CreateMenuButton(Vector2 screen_position, string text, ClickDelegate clickDelegate = null)
     {
         var t = MTSTheme.getTheme();
         return CreateMenuButton(screen_position, text, clickDelegate, t.ui_normal);
@@ -278,7 +278,7 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
         return CreateButton(screen_position, Camera.main.pixelHeight * t.hexButtonRadius_ScreenHeight_Ratio, t.weaponLineThickness, Style.HEX_HORIZ, t.weaponLineMaterial, t.ui_normal, text, true, clickDelegate, null, null, 10, false, icon);
     }
 
-    public static MTSButton CreateStyleButton(Vector2 screen_position, string text, Style style, ClickDelegate clickDelegate)
+    public static MTSButton CreateStyleButton(Vector2 screen_position, string text, Style style, ClickDelegate clickDelegate = null)
     {
         var t = MTSTheme.getTheme();
         return CreateButton(screen_position, Camera.main.pixelHeight * t.hexButtonRadius_ScreenHeight_Ratio, t.weaponLineThickness, style, t.weaponLineMaterial, t.ui_normal, text, true, clickDelegate, null, null, 10);
@@ -286,7 +286,7 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
     #endregion
 
     bool available = true;
-    public void SetUp(Vector2 screen_position, float diameter, float thickness, Style style, Material material, Color colour, string text, bool showText, ClickDelegate clickDelegate, DragDelegate dragDelegate, DoubleClickDelegate doubleClickDelegate, int depth = 0, bool nobgcolour = false, Material icon=null)
+    public void SetUp(Vector2 screen_position, float diameter, float thickness, Style style, Material material, Color colour, string text, bool showText, ClickDelegate clickDelegate, DragDelegate dragDelegate = null, DoubleClickDelegate doubleClickDelegate = null, int depth = 0, bool nobgcolour = false, Material icon=null)
     {
         var s = new WatchedBool(false);
         SetSelectedWatched(ref s);

@@ -38,6 +38,19 @@ public class VideoElement : MonoBehaviour
 	
 	public void FixedUpdate ()
 	{
+		if (playing) return;
+		if (!movie.ContainsKey (Time.frameCount))
+		{
+			movie[Time.frameCount] = new FrameList ();
+			movie[Time.frameCount].camera_position = cam.transform.position;
+		}
+		FrameElement element = new FrameElement ();
+		element.sprite_collection = sprite.Collection;
+		element.sprite_frame = sprite.spriteId;
+		element.position = trans.position;
+		element.rotation = trans.rotation;
+		element.sprite_scale = sprite.scale;
+		movie[Time.frameCount].Add (element);
 	}
 	
 	static tk2dSprite CreateNewSprite (FrameElement element)

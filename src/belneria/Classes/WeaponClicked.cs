@@ -29,7 +29,7 @@ public class WeaponClicked : MonoBehaviour {
 		
 		if (available)
 		{
-			ship.SendMessage("ChangeWeapon", weaponName);
+			ship.SendMessage("ChangeWeapon", System.Array.Find(ship.GetComponents<Component>(), c => c is IShipWeapon && ((IShipWeapon)c).GetName() == weaponName));
 			Deactivate();
 		}
 	}

@@ -200,7 +200,7 @@ public class Weapon_Missile_Base : MonoBehaviour, IShipWeapon {
 		MissileFactory.GetMissile(
 					position,
 					rotation,
-					pd.line.GetPathSegments(1f/10f),
+					pd.line.GetPathSegments(1m/10m),
 					MissileStoppedMoving,
 					MissileHitThings
 			);

@@ -266,6 +266,7 @@ public class ShipThrust : MonoBehaviour
 
 		StartCoroutine(HideAchievementLabelIfNotChangedInAWhile());
 		StartCoroutine(tr_Setup());
+		StartCoroutine(TutorialBubble());
 	}
 
 	private System.Collections.IEnumerator HideAchievementLabelIfNotChangedInAWhile()
@@ -533,6 +534,7 @@ public class ShipThrust : MonoBehaviour
 		cam.cullingMask = my_mask;
 
 		MTSSoundManager.instance.Music(theme.levelMusic);
+		if( showRepairs ) tr_Repair(); else
 		pause_at_end_of_frame = true;
 	}
 
