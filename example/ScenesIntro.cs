@@ -84,6 +84,7 @@ public static partial class Game
         GameObject slide = Obj("AttractSlide", 0, 0, attract.transform);
         slide.layer = 15;
         Sprite(slide, "AttractSlides/0"); Anim(slide, false, 6, "Slides");
+        tk2dSpriteAnimator.HostAddClip("Slides", 6, 0f, false); // a slideshow: AttractMode picks each frame, none are timed
         Obj("DemoOutro", 0, 0).AddComponent<DemoOutroTouchChoices>();
         Obj("SampleInfo", 0, 0).AddComponent<SampleInfo>();
     }
