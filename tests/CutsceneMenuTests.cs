@@ -1,19 +1,10 @@
 // Jobs 15-20: intro cutscene, title screen, sound and music, recording, menu layouts, text labels.
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class CutsceneMenuTests : GameTest
 {
-	// The game's statics outlive Host.Reset in one test process; a fresh game starts with them at their defaults.
-	static void FreshStatics()
-	{
-		typeof(AttractMode).GetField("already_got_one", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		MTSButton.Manager.RemoveAllButtons();
-		typeof(MTSButton.MTSButtonManager).GetField("timeOfLastClick", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSButton.Manager, -1000f);
-	}
-
 	static MTSButton Button(string text) { return Object.FindObjectsOfType<MTSButton>().FirstOrDefault(b => b.text == text); }
 
 	void ClickButton(string text)
@@ -25,7 +16,7 @@ public class CutsceneMenuTests : GameTest
 	[Fact]
 	public void IntroPacedByNextThenPilotChoiceAndLifeSignsLeadToTheTutorial()
 	{
-		Start("intro", FreshStatics);
+		Start("intro");
 		Run("frames 1700");
 		Assert.Contains("TENACIOUS CLASS FIGHTERS", Screen());
 		for (int i = 0; i < 8; i++) { Assert.NotNull(Button("NEXT")); ClickButton("NEXT"); Run("frames 700"); }
@@ -53,7 +44,7 @@ public class CutsceneMenuTests : GameTest
 	[Fact]
 	public void SkipIntroGoesToTheTutorial()
 	{
-		Start("intro", FreshStatics);
+		Start("intro");
 		Run("frames 1700");
 		ClickButton("SKIP\nINTRO");
 		Run("frames 2");
@@ -64,7 +55,7 @@ public class CutsceneMenuTests : GameTest
 	[Fact]
 	public void TitleScreenAttractModeWhenIdleForcedRunReloadsAndQuitKey()
 	{
-		Start("titlescreen", FreshStatics);
+		Start("titlescreen");
 		Run("frames 30");
 		Assert.Contains("\"Recycle\"", Screen());
 		Assert.NotNull(Button("Keep"));

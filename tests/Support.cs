@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,10 +16,19 @@ public abstract class GameTest
 	protected void Start(string scene, Action beforeStart = null)
 	{
 		Host.DataPath = Path.Combine(Path.GetTempPath(), "mts-test-" + Guid.NewGuid().ToString("N"));
+		FreshStatics();
 		Game.Setup();
 		Host.Out = output;
 		if (beforeStart != null) beforeStart();
 		Game.Start(scene);
+	}
+
+	// The game's statics outlive Host.Reset in one test process; a fresh game starts with them at their defaults.
+	static void FreshStatics()
+	{
+		typeof(AttractMode).GetField("already_got_one", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		MTSButton.Manager.RemoveAllButtons();
+		typeof(MTSButton.MTSButtonManager).GetField("timeOfLastClick", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSButton.Manager, -1000f);
 	}
 
 	protected void Run(params string[] lines)
