@@ -86,4 +86,68 @@ public class CutsceneMenuTests : GameTest
 		Assert.Contains("Quit", Host.Recorded);
 		NoScriptErrors();
 	}
+
+	static AudioSource[] SoundSources() { return Obj("MTSSoundManager: Audio Source Container").GetComponents<AudioSource>(); }
+
+	[Fact]
+	public void LevelMusicMutesAndBossMusicFadesInAndBackOut()
+	{
+		Start("tutorial");
+		Run("frames 30");
+		AudioSource[] s = SoundSources();
+		AudioSource main = s[0], boss = s[1];
+		Assert.Equal("Level1", main.clip.name);
+		Assert.True(main.isPlaying);
+		Assert.Equal(1f, main.volume);
+		Run("key M");
+		Assert.Equal(0f, main.volume);
+		Run("key M");
+		Assert.Equal(1f, main.volume);
+
+		MTSSoundManager.instance.BossMusic(MTSSoundManager.AvailableMusic.BossFight2);
+		Run("frames 30");
+		Assert.True(main.volume < 1f && main.volume > 0f);
+		Run("frames 60");
+		Assert.False(main.isPlaying);
+		Assert.True(boss.isPlaying);
+		Assert.Equal("BossFight2Permaloopable", boss.clip.name);
+		MTSSoundManager.instance.EndBossMusic();
+		Run("frames 200");
+		Assert.False(boss.isPlaying);
+		Assert.True(main.isPlaying);
+		Assert.Equal(1f, main.volume, 3);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void BusySoundPoolStealsOnlyAQuieterSource()
+	{
+		Start("tutorial");
+		Run("frames 90");
+		for (int i = 0; i < 16; i++) MTSSoundManager.instance.ExplosionSmall();
+		AudioSource[] pool = SoundSources().Skip(2).ToArray();
+		Assert.Equal(16, pool.Length);
+		Assert.All(pool, a => Assert.True(a.isPlaying && a.volume == 0.15f));
+		MTSSoundManager.instance.ExplosionLarge();
+		Assert.Equal(1, pool.Count(a => a.isPlaying && a.volume == 1f));
+		Assert.Equal(15, pool.Count(a => a.isPlaying && a.volume == 0.15f));
+		for (int i = 0; i < 16; i++) MTSSoundManager.instance.ExplosionLarge();
+		MTSSoundManager.instance.ExplosionMedium();
+		Assert.Equal(16, pool.Count(a => a.isPlaying && a.volume == 1f));
+		Run("frames 70");
+		Assert.DoesNotContain(pool, a => a.isPlaying);
+
+		// A looping laser sound keeps its source while time runs and stops when time stops.
+		GameObject laser = new GameObject("LaserSound");
+		MTSSoundManager.instance.Laser(laser.AddComponent<Surrogate>());
+		Time.timeScale = 1f;
+		Run("frames 100");
+		AudioSource looping = pool.Single(a => a.isPlaying);
+		Assert.Equal("Sound/23", looping.clip.name);
+		Time.timeScale = 0f;
+		Run("frames 1");
+		Assert.False(looping.isPlaying);
+	}
 }
+
+class Surrogate : MonoBehaviour { }

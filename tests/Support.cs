@@ -16,8 +16,8 @@ public abstract class GameTest
 	protected void Start(string scene, Action beforeStart = null)
 	{
 		Host.DataPath = Path.Combine(Path.GetTempPath(), "mts-test-" + Guid.NewGuid().ToString("N"));
-		FreshStatics();
 		Game.Setup();
+		FreshStatics();
 		Host.Out = output;
 		if (beforeStart != null) beforeStart();
 		Game.Start(scene);
@@ -29,6 +29,7 @@ public abstract class GameTest
 		typeof(AttractMode).GetField("already_got_one", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		MTSButton.Manager.RemoveAllButtons();
 		typeof(MTSButton.MTSButtonManager).GetField("timeOfLastClick", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSButton.Manager, -1000f);
+		typeof(MTSSoundManager).GetField("_audioSources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSSoundManager.instance, null);
 	}
 
 	protected void Run(params string[] lines)
