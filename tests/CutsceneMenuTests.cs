@@ -1,4 +1,5 @@
 // Jobs 15-20: intro cutscene, title screen, sound and music, recording, menu layouts, text labels.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -189,6 +190,95 @@ public class CutsceneMenuTests : GameTest
 		Assert.True(replayed == null);
 		Assert.Equal(objects, Object.FindObjectsOfType<tk2dSprite>().Length);
 		NoScriptErrors();
+	}
+
+	[Fact]
+	public void WeaponHexMenuStaggersItsColumnsAndAClickPicksTheButtonUnderTheMouse()
+	{
+		Start("tutorial");
+		Run("frames 30", "click 600 500 1", "frames 2");
+		MTSButton fast = Button("Fast Shot"), dual = Button("Dual Shot"), laser = Button("Laser");
+		MTSButton single = Object.FindObjectsOfType<MTSButton>().Single(b => b.text.StartsWith("SINGLE"));
+		float d = fast.getDiameter();
+		Assert.Equal(fast.screen_position.y, dual.screen_position.y);
+		Assert.Equal(0.9f * d, fast.screen_position.x - dual.screen_position.x, 2);
+		Assert.Equal(0.8f * d, laser.screen_position.y - fast.screen_position.y, 2);
+		Assert.Equal(0.45f * d, laser.screen_position.x - fast.screen_position.x, 2);
+		Assert.Equal(2.4f * d, single.screen_position.y - fast.screen_position.y, 2);
+		Assert.Equal(laser.screen_position.x, single.screen_position.x, 2);
+		Assert.Contains("<< BEAMS", Screen());
+		ClickButton("Laser");
+		Assert.Null(Button("Dual Shot"));
+		Assert.DoesNotContain("<< BEAMS", Screen());
+		NoScriptErrors();
+	}
+
+	static List<List<MTSButton>> Columns(int n)
+	{
+		return Enumerable.Range(0, n).Select(i => new List<MTSButton> { MTSButton.CreateMenuButton(Vector2.zero, "B" + i) }).ToList();
+	}
+
+	[Fact]
+	public void RadialAndCircleLayoutsKeepButtonsOnTheirArcsAndOnScreen()
+	{
+		Start("tutorial");
+		Run("frames 2");
+		Camera cam = Camera.main;
+		// Radial: spread over 140 degrees, mirrored on the left of the screen.
+		foreach (float vx in new[] { 0.7f, 0.2f })
+		{
+			RadialMenuLayout radial = MenuLayout.CreateMenu<RadialMenuLayout>();
+			radial.SetPosition(cam.ViewportToWorldPoint(new Vector3(vx, 0.5f, 0)));
+			List<MTSButton> buttons = Columns(3).Select(c => c[0]).ToList();
+			radial.SetButtons(buttons);
+			float cx = vx * 1024, side = vx < 0.4f ? 1 : -1;
+			float[] angles = { 20, 90, 160 };
+			for (int i = 0; i < 3; i++)
+			{
+				float a = angles[i] * Mathf.Deg2Rad * side;
+				Assert.Equal(cx + Mathf.Sin(a) * 200, buttons[i].screen_position.x, 1);
+				Assert.Equal(384 + Mathf.Cos(a) * (768 - 100) / 2, buttons[i].screen_position.y, 1);
+				Assert.True(buttons[i].gameObject.activeSelf);
+			}
+			radial.Destroy();
+		}
+		// Circle: buttons share the visible part of the circle; a menu at the left edge keeps them right of 10%.
+		foreach (float vx in new[] { 0.5f, 0.05f })
+		{
+			CircleLayout circle = MenuLayout.CreateMenu<CircleLayout>();
+			List<List<MTSButton>> columns = Columns(4);
+			Vector2 centre = new Vector2(vx * 1024, 384);
+			circle.ShowMenu(cam.ScreenToWorldPoint(centre), columns);
+			foreach (List<MTSButton> c in columns)
+			{
+				Assert.Equal(100f, Vector2.Distance(centre, c[0].screen_position), 1);
+				Assert.True(c[0].screen_position.x >= 102f);
+			}
+			if (vx == 0.5f) Assert.Equal(new Vector2(612, 384).x, columns[1][0].screen_position.x, 1);
+			circle.Destroy();
+		}
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void MenuClickGoesToTheButtonUnderTheMouseOnly()
+	{
+		Start("tutorial");
+		Run("frames 2");
+		CircleLayout menu = MenuLayout.CreateMenu<CircleLayout>();
+		List<List<MTSButton>> columns = Columns(2);
+		menu.ShowMenu(Camera.main.ScreenToWorldPoint(new Vector2(512, 384)), columns);
+		MTSButton clicked = null;
+		foreach (List<MTSButton> c in columns) c[0].clickDelegate = b => clicked = b;
+		Event down = new Event { type = EventType.MouseDown };
+		Run("mouse 10 10");
+		Assert.False(menu.HandeOnGUI(down));
+		Assert.Null(clicked);
+		Vector2 p = columns[1][0].screen_position;
+		Run("mouse " + p.x + " " + p.y);
+		Assert.True(menu.HandeOnGUI(new Event { type = EventType.MouseUp }) == false && clicked == null);
+		Assert.True(menu.HandeOnGUI(down));
+		Assert.Same(columns[1][0], clicked);
 	}
 }
 
