@@ -280,6 +280,66 @@ public class CutsceneMenuTests : GameTest
 		Assert.True(menu.HandeOnGUI(down));
 		Assert.Same(columns[1][0], clicked);
 	}
+
+	static Vectrosity.VectorLine TextLine(string text) { return Vectrosity.VectorLine.HostAll.First(l => l.HostText == text && l.active); }
+
+	[Fact]
+	public void HexMenuLabelSitsBesideItsColumnCentredOnTheButton()
+	{
+		Start("tutorial");
+		Run("frames 30", "click 600 500 1", "frames 2");
+		MTSButton laser = Button("Laser");
+		float size = VectorTextLabel.GetFontSize(VectorTextLabel.FontSize.Small);
+		Vector2 at = TextLine("<< BEAMS").HostTextPosition;
+		Assert.Equal(laser.screen_position.x + laser.getDiameter() * 0.6f, at.x, 2);
+		Assert.Equal(laser.screen_position.y + size * 1.5f / 2, at.y, 2);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void LabelAlignmentBoundsAndMoves()
+	{
+		Start("tutorial");
+		Run("frames 2");
+		float size = VectorTextLabel.GetFontSize(VectorTextLabel.FontSize.Medium);
+		Assert.Equal(768f / 55, size, 3);
+		Vector2 p = new Vector2(500, 300);
+		foreach (VectorTextLabel.HorizAlign h in new[] { VectorTextLabel.HorizAlign.Left, VectorTextLabel.HorizAlign.Center, VectorTextLabel.HorizAlign.Right })
+			foreach (VectorTextLabel.VertAlign v in new[] { VectorTextLabel.VertAlign.Top, VectorTextLabel.VertAlign.Middle, VectorTextLabel.VertAlign.Bottom })
+			{
+				VectorTextLabel label = new VectorTextLabel(p, Color.white, VectorTextLabel.FontSize.Medium, "ab\nlonger", h, v);
+				Vector2 top_left = TextLine("AB\nLONGER").HostTextPosition;
+				float w = 6 * size, ht = 2 * 1.5f * size;
+				Assert.Equal(p.x - (h == VectorTextLabel.HorizAlign.Left ? 0 : h == VectorTextLabel.HorizAlign.Center ? w / 2 : w), top_left.x, 2);
+				Assert.Equal(p.y + (v == VectorTextLabel.VertAlign.Top ? 0 : v == VectorTextLabel.VertAlign.Middle ? ht / 2 : ht), top_left.y, 2);
+				// Bounds in Vectrosity's rect terms (x, y the text's left and bottom, the negative height reaching up to its top), with a buffer.
+				Rect r = label.getScreenBounds(4);
+				Assert.Equal(top_left.x - 4, r.x, 2);
+				Assert.Equal(w + 8, r.width, 2);
+				Assert.Equal(top_left.y - ht - 4, r.y, 2);
+				Assert.Equal(top_left.y + 4, r.y - r.height, 2);
+				label.DestroyText();
+			}
+
+		VectorTextLabel moving = new VectorTextLabel(p, Color.white, VectorTextLabel.FontSize.Small, "go", VectorTextLabel.HorizAlign.Left, VectorTextLabel.VertAlign.Top);
+		Vectrosity.VectorLine line = TextLine("GO");
+		moving.position = new Vector2(100, 100);
+		Assert.Equal(new Vector2(100, 100), line.HostTextPosition);
+		moving.text = "gone";
+		Assert.Equal(new Vector2(100, 100), TextLine("GONE").HostTextPosition);
+		moving.MoveTo(0.5f, new Vector2(50, -20), 1f);   // ignores the level's stopped time
+		Run("frames 20");
+		Assert.Equal(new Vector2(100, 100), line.HostTextPosition);
+		Run("frames 80");
+		Assert.Equal(new Vector2(150, 80), line.HostTextPosition);
+		moving.MoveFrom(new Vector2(-100, 0), 0.5f);
+		Run("frames 1");
+		Assert.True(line.HostTextPosition.x < 60);
+		Run("frames 40");
+		Assert.Equal(new Vector2(150, 80), line.HostTextPosition);
+		moving.Hide();
+		Assert.False(line.active);
+	}
 }
 
 class Surrogate : MonoBehaviour { }
