@@ -64,6 +64,7 @@ public class CutsceneMenuTests : GameTest
 		Assert.False(slide.activeSelf);
 		Run("frames 1800");
 		Assert.True(slide.activeSelf);
+		Assert.False(GameObject.Find("VectorCam").GetComponent<Camera>().enabled);
 		tk2dSpriteAnimator anim = slide.GetComponent<tk2dSpriteAnimator>();
 		int frame = anim.CurrentFrame;
 		Run("frames 240");
@@ -71,6 +72,7 @@ public class CutsceneMenuTests : GameTest
 		Run("mouse 100 100", "frames 2");
 		Assert.False(slide.activeSelf);
 		Assert.Equal(1f, Camera.main.GetComponent<tk2dCamera>().ZoomFactor);
+		Assert.True(GameObject.Find("VectorCam").GetComponent<Camera>().enabled);
 
 		GameObject outro = Obj("DemoOutro");
 		Find<AttractMode>("AttractMode").ForceOn();
@@ -82,7 +84,11 @@ public class CutsceneMenuTests : GameTest
 		Assert.True(outro == null);
 		Assert.Equal("titlescreen", Application.loadedLevelName);
 
-		Run("gui http://itween.pixelplacement.com", "key F9 alt shift");
+		Assert.Contains("Button: http://itween.pixelplacement.com", GUILayout.Items);
+		Assert.Contains(GUILayout.Items, i => i.StartsWith("Label: iTween can spin"));
+		Run("gui http://itween.pixelplacement.com", "key F9 alt");
+		Assert.DoesNotContain("Quit", Host.Recorded);
+		Run("key F9 alt shift");
 		Assert.Contains("OpenURL http://itween.pixelplacement.com", Host.Recorded);
 		Assert.Contains("Quit", Host.Recorded);
 		NoScriptErrors();
