@@ -27,13 +27,18 @@ public class CutsceneMenuTests : GameTest
 		Assert.Contains("PRIORITY ONE - ACQUIRE PILOT", s);
 		Assert.True(Obj("Crowd0").GetComponent<Rigidbody2D>().gravityScale == 0);
 		Assert.True(Obj("IntroRoot").GetComponent<AudioSource>().isPlaying);
+		tk2dSprite ship = Find<tk2dSprite>("IntroShip");
+		Assert.Equal("MTS-MainShip-OrigSize/3", ship.HostSpriteName);
+		float gap = Vector3.Distance(Obj("Pilot1").transform.position, ship.transform.position);
 		ClickButton("Chef");
 		Run("frames 150");
 		Assert.Contains("MISMATCH SERVICE RECORD 'CHEF'", Screen());
 		Run("frames 450");
 		Assert.Contains("SHIP LIFE SIGNS: 3 / 800", Screen());
+		Assert.True(Vector3.Distance(Obj("Pilot1").transform.position, ship.transform.position) < gap / 2);
 		Run("frames 300");
 		Assert.False(Obj("Pilot1").activeSelf);
+		Assert.Equal("MTS-MainShip-OrigSize/0", ship.HostSpriteName);
 		Run("frames 400");
 		Assert.Contains(" CRITICAL ", Screen());
 		Assert.True(Obj("FacilityLeft").activeSelf);
