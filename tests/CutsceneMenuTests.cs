@@ -11,7 +11,7 @@ public class CutsceneMenuTests : GameTest
 	void ClickButton(string text)
 	{
 		Vector2 p = Button(text).screen_position;
-		Run("click " + p.x + " " + p.y);
+		Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", p.x, p.y));
 	}
 
 	[Fact]
@@ -286,7 +286,7 @@ public class CutsceneMenuTests : GameTest
 		Assert.False(menu.HandeOnGUI(down));
 		Assert.Null(clicked);
 		Vector2 p = columns[1][0].screen_position;
-		Run("mouse " + p.x + " " + p.y);
+		Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", p.x, p.y));
 		Assert.True(menu.HandeOnGUI(new Event { type = EventType.MouseUp }) == false && clicked == null);
 		Assert.True(menu.HandeOnGUI(down));
 		Assert.Same(columns[1][0], clicked);
