@@ -67,7 +67,10 @@ public class TextBubble : MonoBehaviour
         saying = null;
         newTextAvailable = false;
         lines.Clear();
-        lines.AddRange(text.Split('\n'));
+        if (text != string.Empty)
+        {
+            lines.AddRange(text.Split('\n'));
+        }
         TrimLines();
         textTime = Time.realtimeSinceStartup;
         Show();
