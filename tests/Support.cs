@@ -16,6 +16,10 @@ public abstract class GameTest
 	{
 		Host.DataPath = Path.Combine(Path.GetTempPath(), "mts-test-" + Guid.NewGuid().ToString("N"));
 		Game.Setup();
+		// a fresh play session, as Unity's domain reload gives: the button manager (a static) starts empty
+		object fresh = new MTSButton.MTSButtonManager();
+		foreach (var f in fresh.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			f.SetValue(MTSButton.Manager, f.GetValue(fresh));
 		Host.Out = output;
 		if (beforeStart != null) beforeStart();
 		Game.Start(scene);
