@@ -34,6 +34,7 @@ public class Achievements
     public void Say(string text, string prefix="ACHIEVEMENT: ") {
         if (textLabel!=null) {
             textLabel.text = prefix+text;
+            textLabel.Show();
         }
     }
 
