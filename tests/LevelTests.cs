@@ -110,4 +110,97 @@ public class LevelTests : GameTest
 		Assert.Contains("ACHIEVEMENT: SUNDAY DRIVER", Screen());
 		NoScriptErrors();
 	}
+
+	[Fact]
+	public void PowerIsCappedBetweenEmptyAndFullAndShieldsPassTheOverflowToTheHull()
+	{
+		Start("tutorial");
+		Run("frames 30");
+		ShipThrust ship = Ship();
+		ship.gunPower = 0.6f;
+		ShipThrust.GunPowerCappedException over = Assert.Throws<ShipThrust.GunPowerCappedException>(() => ship.gunPower = 1.3f);
+		Assert.Equal(1f, ship.gunPower);
+		Assert.Equal(0.3f, over._remainder, 4);
+		over.revertToPreCappedValue();
+		Assert.Equal(0.6f, ship.gunPower);
+
+		ship.shieldPower = 0.2f;
+		ShipThrust.ShieldPowerCappedException under = Assert.Throws<ShipThrust.ShieldPowerCappedException>(() => ship.shieldPower = -0.5f);
+		Assert.Equal(0f, ship.shieldPower);
+		Assert.Equal(-0.5f, under._remainder);
+		under.revertToPreCappedValue();
+		Assert.Equal(0.2f, ship.shieldPower);
+
+		DashboardScript dashboard = Find<DashboardScript>("Dashboard");
+		float health = ShipThrust.gamestate.GetHealth();
+		dashboard.TakeDamage(0.05f);
+		Assert.Equal(0.15f, ship.shieldPower, 4);
+		Assert.Equal(health, ShipThrust.gamestate.GetHealth());
+		dashboard.TakeDamage(0.35f);
+		Assert.Equal(0f, ship.shieldPower);
+		Assert.Equal(health - 0.2f / 2, ShipThrust.gamestate.GetHealth(), 3);
+		Run("frames 120");
+		Assert.Contains("LOW BATTERY WARNING!", Screen());
+	}
+
+	[Fact]
+	public void SavingAtACheckpointKeepsTheBestAndCarriesGainsToLaterCheckpoints()
+	{
+		Start("tutorial");
+		Run("frames 30");
+		GameStates states = new GameStates();
+		foreach (string name in new[] { "A", "B", "C" })
+		{
+			states.checkpoint_name = name;
+			states.gamestate.score = 100;
+			states.Save(Ship());
+		}
+		states.checkpoint_name = "B";
+		states.gamestate.nanodust = 50;
+		states.gamestate.score = 250;
+		states.achievements.kills = 1; // session score 1000, added to the score when saving
+		states.Save(Ship());
+		Assert.Equal(new[] { 30f, 50f, 50f }, states.states.Select(s => s.state.nanodust));
+		Assert.Equal(new[] { 100, 1250, 1250 }, states.states.Select(s => s.state.score));
+		Assert.Equal(0, states.achievements.GetSessionScore());
+
+		GameStates loaded = GameStates.Load();
+		Assert.Equal("B", loaded.checkpoint_name);
+		Assert.Equal(1250, loaded.gamestate.score);
+		Assert.NotSame(loaded.states[1].state, loaded.gamestate);
+		Assert.Equal(1, loaded.achievements.kills);
+		Assert.Equal(0, loaded.achievements.GetSessionScore());
+
+		loaded.checkpoint_name = "Z";
+		loaded.Save(Ship(), true);
+		Assert.Equal(0, GameStates.Load().gamestate.score);
+		Assert.Equal(3, GameStates.Load().states.Length);
+	}
+
+	[Fact]
+	public void AchievementsAreAnnouncedOnceWhenACountCrossesItsNextThreshold()
+	{
+		Start("tutorial");
+		Run("frames 30");
+		Achievements a = ShipThrust.achievements;
+		a.kills = 4;
+		Assert.DoesNotContain("KILLBOT", Screen());
+		a.kills++;
+		Assert.Contains("KILLBOT JUNIOR", Screen());
+		a.kills = 60;
+		Assert.Contains("KILLBOT SENIOR", Screen());
+		a.kills = 61;
+		Assert.Contains("KILLBOT SENIOR", Screen());
+
+		a.flying_time += 6;
+		Assert.Contains("LONG DISTANCE FLYER", Screen());
+		a.bullets_dodged = 50;
+		Assert.Contains("NOT EVEN THERE", Screen());
+		a.flying_time += 6;
+		Assert.Contains("NOT EVEN THERE", Screen());
+		Assert.Equal(61 * 1000 + 50 * 100, a.GetSessionScore());
+		a.ResetSessionScore();
+		a.damage += 2;
+		Assert.Equal(20, a.GetSessionScore());
+	}
 }
