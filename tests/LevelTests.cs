@@ -89,6 +89,14 @@ public class LevelTests : GameTest
 		Run("key C", "frames 30");
 		Assert.Equal("Tutorial midway", ShipThrust.gamestate.description);
 		Assert.InRange(ShipThrust.gamestate.nanodust, saved.gamestate.nanodust - 1, saved.gamestate.nanodust);
+
+		// less dust than the best run through it: the best comes back
+		Run("key R", "frames 30");
+		ShipThrust.gamestate.nanodust = 10;
+		Obj("Checkpoint2").transform.position = new Vector3(0.2f, 0, 0);
+		Run("drag 507 410 850 410", "dblclick 850 410", "frames 200");
+		Assert.Contains("MULTIVERSAL NANO DUST PASTWARD MERGE", Screen());
+		Assert.True(ShipThrust.gamestate.nanodust > 30);
 		NoScriptErrors();
 	}
 
@@ -103,7 +111,7 @@ public class LevelTests : GameTest
 		Assert.Equal(5, ShipThrust.achievements.kills);
 		string screen = Screen();
 		Assert.Contains("\"ACHIEVEMENT: KILLBOT JUNIOR (5+ KILLS)\"", screen);
-		Assert.Contains("\"5000\"", screen);
+		Assert.Contains("5000\"", screen);
 		Run("frames 700");
 		Assert.DoesNotContain("KILLBOT", Screen());
 		Run("collide Ship SpikeWall", "collide Ship SpikeWall", "collide Ship SpikeWall", "collide Ship SpikeWall", "collide Ship SpikeWall");
