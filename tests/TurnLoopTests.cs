@@ -36,6 +36,13 @@ public class TurnLoopTests : GameTest
 		Assert.True(ScreenOf(ship.gameObject).x > start.x + 100);
 		Assert.True(ShipThrust.achievements.tutorial_end_turn);
 		Assert.Contains("FOR WEAPON MENU", Screen());
+
+		// the weapon menu opened and closed, then the power core moved: on to the buddies, one a turn
+		Run("click 500 300 1", "frames 30", "click 500 300 1", "drag 86 384 86 600", "frames 2");
+		Assert.True(ShipThrust.achievements.tutorial_weapon_menu);
+		Assert.True(ShipThrust.achievements.tutorial_power_balance);
+		Run("frames 200");
+		Assert.Contains("CONTROLLED BY|SHIELD BUDDY", Screen());
 		NoScriptErrors();
 	}
 
