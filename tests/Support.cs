@@ -27,8 +27,10 @@ public abstract class GameTest
 	static void FreshStatics()
 	{
 		typeof(AttractMode).GetField("already_got_one", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		MTSButton.Manager.RemoveAllButtons();
-		typeof(MTSButton.MTSButtonManager).GetField("timeOfLastClick", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSButton.Manager, -1000f);
+		object fresh = new MTSButton.MTSButtonManager();
+		foreach (FieldInfo f in fresh.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			f.SetValue(MTSButton.Manager, f.GetValue(fresh));
+		ShipThrust.boss_start_real_time = ShipThrust.boss_start_elapsed_time = 0;
 		typeof(MTSSoundManager).GetField("_audioSources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSSoundManager.instance, null);
 	}
 
