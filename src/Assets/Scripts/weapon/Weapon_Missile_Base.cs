@@ -219,17 +219,17 @@ public class Weapon_Missile_Base : MonoBehaviour, IShipWeapon {
 					CreateMissile(pd, transform.position, transform.rotation);
 					break;
 				case Mode.TRI:
-					for (int i = 0; i < (int)mode; i++) {
+					for (int i = 0; i < (int)pair.Value; i++) {
 						CreateMissile(pd, transform.position + new Vector3(Random.Range(0, 0.1f), Random.Range(0, 0.1f), 0), transform.rotation);
 					}
 					break;
 				case Mode.DEATH_BLOSSOM:
 					float base_angle = 0;
 					
-					for (int i = 0; i < (int)mode; i++) {
+					for (int i = 0; i < (int)pair.Value; i++) {
 						Vector3 offset = new Vector3(Mathf.Sin(base_angle * Mathf.Deg2Rad) * 0.15f, Mathf.Cos(base_angle * Mathf.Deg2Rad) * 0.15f, 0);
 						this.CreateMissile(pd, transform.position + offset, transform.rotation);
-						base_angle += 360f / (int) mode;
+						base_angle += 360f / (int) pair.Value;
 					}
 					break;	
 				}
