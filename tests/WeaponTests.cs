@@ -6,7 +6,7 @@ using UnityEngine;
 using Vectrosity;
 using Xunit;
 
-public class WeaponTests : GameTest
+public class WeaponTests : GameTest, System.IDisposable
 {
 	/// Records the damage SendMessage("ApplyDamage") hands to the object it is put on.
 	public class DamageLog : MonoBehaviour
@@ -25,12 +25,19 @@ public class WeaponTests : GameTest
 	/// Clicks a button (after a pause, so it is not taken for a double click).
 	void ClickOn(string text) { Run("frames 30", "click " + At(Button(text).screen_position), "frames 30"); }
 
-	/// Starts the tutorial with the button manager (a static of the game) as a fresh run has it: no buttons of earlier
-	/// tests, and no last click at a later time of an earlier test's clock.
-	void Begin()
+	/// The button manager (a static of the game) as a fresh run has it: no buttons of another test, and no last click
+	/// at a later time of another test's clock. Done before and after each test here.
+	static void FreshButtonManager()
 	{
 		MTSButton.Manager.RemoveAllButtons();
 		typeof(MTSButton.MTSButtonManager).GetField("timeOfLastClick", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSButton.Manager, -1000f);
+	}
+
+	public void Dispose() { FreshButtonManager(); }
+
+	void Begin()
+	{
+		FreshButtonManager();
 		Start("tutorial");
 	}
 
@@ -192,6 +199,101 @@ public class WeaponTests : GameTest
 		}
 		Assert.True(flickered);
 		Assert.False(well);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void MissileModesConsumeTheirCountFireTheirOwnCountAndGreyOutWhenTooFew()
+	{
+		ShipThrust ship = StartPlotted();
+		Run("frames 30", "click 600 600 1");
+		ClickOn("TRIPLE");
+		Run("frames 30", "click 600 600 1");
+		ClickOn("SINGLE");
+		Assert.Equal(5, ship.inventory.GetTotalFabricated<FabMissile>());
+		Run("frames 30", "click 600 600 1");
+		Assert.Null(Button(" MORT").clickDelegate);
+		Assert.Equal(MTSTheme.getTheme().ui_lowlight, Button(" MORT").target_colour);
+		ClickOn(" MORT");
+		Assert.Equal(5, ship.inventory.GetTotalFabricated<FabMissile>());
+		Run("click 600 600 1", "frames 5");
+		EndTurn(3);
+		Assert.Equal(4, Object.FindObjectsOfType<GoodieMissile>().Length);
+		Run("frames 200");
+
+		Run("frames 30", "click 600 600 1");
+		ClickOn("TRIPLE");
+		Run("frames 30", "click 600 600 1");
+		Assert.Null(Button("TRIPLE").clickDelegate);
+		ClickOn("SINGLE");
+		Run("frames 30", "click 600 600 1");
+		ClickOn("SINGLE");
+		Assert.Equal(0, ship.inventory.GetTotalFabricated<FabMissile>());
+		Run("frames 30", "click 600 600 1", "frames 5");
+		Assert.Matches(@"^Missile\n\d+\.\d\d s$", Button("Missile").text);
+		Assert.Equal(MTSTheme.getTheme().ui_lowlight, Button("Missile").target_colour);
+		ClickOn("Missile");
+		Vector2 s = ScreenOf(ship.gameObject);
+		Run("drag " + At(s) + " " + At(s + new Vector2(150, 0)));
+		EndTurn(3);
+		Assert.Equal(5, Object.FindObjectsOfType<GoodieMissile>().Length);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void BombSizeStaysWithinItsLimitsAndTheShieldPowerLeft()
+	{
+		ShipThrust ship = StartPlotted();
+		ship.shieldPower = 0.6f;
+		Run("frames 30", "click 600 250 1");
+		ClickOn("Grav\n  Bomb");
+		GravityWell well = Object.FindObjectsOfType<GravityWell>().Single();
+		Assert.Equal(0.24f, well.radius, 3);
+		Assert.Equal(0.3f, ship.shieldPower, 3);
+		float ppu = Camera.main.WorldToScreenPoint(Vector3.right).x - Camera.main.WorldToScreenPoint(Vector3.zero).x;
+		foreach (float[] c in new[] { new[] { 0.8f, 0.24f, 0.3f }, new[] { 0.1f, 0.24f, 0.3f }, new[] { 0.4f, 0.4f, 0.1f } })
+		{
+			Vector2 from = Button("SIZE").screen_position;
+			Vector2 to = new Vector2(Button("DRAG").screen_position.x - c[0] * ppu, from.y);
+			Run("frames 30", "mouse " + At(from), "down", "mouse " + At(to), "up");
+			Assert.Equal(c[1], well.radius, 2);
+			Assert.Equal(c[2], ship.shieldPower, 2);
+		}
+		Run("frames 30", "click 600 600 1", "frames 5");
+		Assert.Equal("Grav\n  Bomb\n\n  0/2", Button("Grav\n  Bomb").text);
+		Assert.Null(Button("Grav\n  Bomb").clickDelegate);
+		Run("key R", "frames 30");
+		Assert.Null(Button("SIZE"));
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void GravityTurnsPathsTowardsAWellAndAwayFromABombByItsDepthInside()
+	{
+		Begin();
+		Run("frames 30");
+		GravityWell[] wells = new GravityWell[2];
+		for (int i = 0; i < 2; i++)
+			wells[i] = ((GameObject)Object.Instantiate(Resources.Load("GravityWell"), new Vector3(50, 50, 0), Quaternion.identity)).GetComponent<GravityWell>();
+		wells[1].gameObject.SetActive(false);
+		Run("frames 1");
+		wells[0].radius = 1f; wells[0].power = -100f;
+		Assert.Equal(90f, GravityManager.GetGravityEffect(new Vector2(50, 49.5f), new Vector2(1, 0)), 1);
+		Assert.Equal(45f, GravityManager.GetGravityEffect(new Vector2(50, 49.25f), new Vector2(3, 0)), 1);
+		Assert.Equal(0f, GravityManager.GetGravityEffect(new Vector2(49.5f, 50), new Vector2(1, 0)), 1);
+		Assert.Equal(0f, GravityManager.GetGravityEffect(new Vector2(50, 48.9f), new Vector2(1, 0)));
+		Assert.Equal(new Vector2(0, 100), GravityManager.GetGravityPull(new Vector2(50, 49.5f)));
+		wells[0].power = 100f;
+		Assert.Equal(-90f, GravityManager.GetGravityEffect(new Vector2(50, 49.5f), new Vector2(1, 0)), 1);
+		Assert.Equal(new Vector2(0, -100), GravityManager.GetGravityPull(new Vector2(50, 49.5f)));
+
+		wells[1].gameObject.SetActive(true);
+		Run("frames 1");
+		wells[1].radius = 1f; wells[1].power = 100f;
+		Assert.Equal(-90f, GravityManager.GetGravityEffect(new Vector2(50, 49.25f), new Vector2(1, 0)), 1);
+		foreach (GravityWell w in wells) Object.Destroy(w.gameObject);
+		Run("frames 1");
+		Assert.Equal(0f, GravityManager.GetGravityEffect(new Vector2(50, 49.5f), new Vector2(1, 0)));
 		NoScriptErrors();
 	}
 }

@@ -927,7 +927,7 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
 
         public void RemoveAllButtons()
         {
-            foreach (MTSButton b in roundButtons)
+            foreach (MTSButton b in roundButtons.ToArray())
             {
                 if (b != null)
                 {
