@@ -51,11 +51,9 @@ public class WeaponTests : GameTest, System.IDisposable
 
 	void EndTurn(int frames) { Run("frames 30", "dblclick " + At(Button("    SHIP").screen_position), "frames " + frames); }
 
-	static bool Firing(Component w)
+	static bool Firing(Weapon_NormalShot_Base w)
 	{
-		FieldInfo f = w is Weapon_Laser ? typeof(Weapon_Laser).GetField("isActive", BindingFlags.NonPublic | BindingFlags.Instance)
-			: typeof(Weapon_NormalShot_Base).GetField("isActive", BindingFlags.NonPublic | BindingFlags.Instance);
-		return (bool)f.GetValue(w);
+		return (bool)typeof(Weapon_NormalShot_Base).GetField("isActive", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
 	}
 
 	static Vector3 World(float x, float y) { Vector3 w = Camera.main.ScreenToWorldPoint(new Vector3(x, y, 0)); w.z = 0; return w; }
