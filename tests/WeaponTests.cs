@@ -6,7 +6,7 @@ using UnityEngine;
 using Vectrosity;
 using Xunit;
 
-public class WeaponTests : GameTest, System.IDisposable
+public class WeaponTests : GameTest
 {
 	/// Records the damage SendMessage("ApplyDamage") hands to the object it is put on.
 	public class DamageLog : MonoBehaviour
@@ -25,19 +25,8 @@ public class WeaponTests : GameTest, System.IDisposable
 	/// Clicks a button (after a pause, so it is not taken for a double click).
 	void ClickOn(string text) { Run("frames 30", "click " + At(Button(text).screen_position), "frames 30"); }
 
-	/// The button manager (a static of the game) as a fresh run has it: no buttons of another test, and no last click
-	/// at a later time of another test's clock. Done before and after each test here.
-	static void FreshButtonManager()
-	{
-		MTSButton.Manager.RemoveAllButtons();
-		typeof(MTSButton.MTSButtonManager).GetField("timeOfLastClick", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSButton.Manager, -1000f);
-	}
-
-	public void Dispose() { FreshButtonManager(); }
-
 	void Begin()
 	{
-		FreshButtonManager();
 		Start("tutorial");
 	}
 
