@@ -16,6 +16,11 @@ public abstract class GameTest
 	{
 		Host.DataPath = Path.Combine(Path.GetTempPath(), "mts-test-" + Guid.NewGuid().ToString("N"));
 		Game.Setup();
+		// The button manager is a static that outlives each test's scene and clock: forget the buttons and the last click
+		// of an earlier test, else they take this one's clicks or make its first click read as a double click.
+		MTSButton.Manager.RemoveAllButtons();
+		typeof(MTSButton.MTSButtonManager).GetField("timeOfLastClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(MTSButton.Manager, -1000f);
 		Host.Out = output;
 		if (beforeStart != null) beforeStart();
 		Game.Start(scene);

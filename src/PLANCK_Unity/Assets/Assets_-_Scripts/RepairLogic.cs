@@ -42,7 +42,7 @@ public class RepairLogic : MonoBehaviour , SubsystemStatus.INanoDustObserver {
 
 		public enum DottedBorder { NONE, TOP, BOTTOM, LEFT, RIGHT, TOPBOTTOM }
 
-		private static List<BoxWithText> boxes = new List<BoxWithText>();
+		public static List<BoxWithText> boxes = new List<BoxWithText>();
 
 		public string text { get { return label.text; } set { label.text = value; } }
 		public Color textColour { get { return label.colour; } set { label.colour = value; } }
@@ -563,6 +563,7 @@ public class RepairLogic : MonoBehaviour , SubsystemStatus.INanoDustObserver {
 	}
 	
 	private void Setup() {
+		BoxWithText.boxes.Clear(); // boxes of a screen from an earlier level load are gone
 		if (doneButton == null) {
             doneButton = MTSButton.CreateMenuButton(new Vector2(bounds.x + bounds.width - Camera.main.pixelHeight / 12, bounds.y + Camera.main.pixelHeight / 12), "DONE", (a) => { CloseRepairScreen(); });
 		}
