@@ -174,6 +174,7 @@ public static partial class Game
 
         GameObject cf = Baddie("ForceBaddie", 3.6f, 0.3f);
         cf.AddComponent<ConstantForce>();
+        cf.GetComponent<Rigidbody2D>().mass = 200; // a heavy hull: its push of 100 moves it at 0.5 units/s²
         cf.AddComponent<BaddieConstantForceWhenVisible>();
 
         GameObject seg = Obj("Segment", -100, -100); Sprite(seg, "Tail/0"); Body(seg); seg.AddComponent<HingeJoint2D>();

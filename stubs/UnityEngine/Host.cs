@@ -22,6 +22,7 @@ namespace UnityEngine
         internal static string pendingLevel;
         internal static double time, fixedTime, realTime;
         internal static bool inFixed;
+        internal static float fixedStep;            // the running fixed step's delta, fixed when the step begins
 
         public static event Action OnReset;
         public static readonly List<string> Recorded = new List<string>();
@@ -96,6 +97,7 @@ namespace UnityEngine
             {
                 if (steps == 100) { fixedTime = time; break; }
                 fixedTime += fdt;
+                fixedStep = fdt;
                 inFixed = true;
                 Pass("FixedUpdate");
                 Physics2D.HostFixedStep(fdt);

@@ -5,9 +5,9 @@ namespace UnityEngine
     {
         internal static float unscaled;
         static float scale = 1f;
-        // Scaled time; inside FixedUpdate the fixed-step time, as in Unity.
+        // Scaled time; inside FixedUpdate the fixed-step time and delta (as the step began), as in Unity.
         public static float time { get { return (float)(Host.inFixed ? Host.fixedTime : Host.time); } }
-        public static float deltaTime { get { return Host.inFixed ? fixedDeltaTime : unscaled * scale; } }
+        public static float deltaTime { get { return Host.inFixed ? Host.fixedStep : unscaled * scale; } }
         public static float fixedTime { get { return (float)Host.fixedTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get { return scale; } set { scale = value < 0 ? 0 : value; } }
