@@ -12,7 +12,7 @@ public class LevelContentTests : GameTest
 		for (int k = 0; k < n; k++)
 		{
 			ShipThrust ship = Find<ShipThrust>("Ship");
-			Run("dblclick 650 " + Plot());
+			Run("frames 30", "dblclick 650 " + Plot());
 			for (int i = 0; i < 40 && ship.getShipState() != ShipState.Paused; i++) Run("frames 10");
 		}
 	}
@@ -25,6 +25,13 @@ public class LevelContentTests : GameTest
 		return y;
 	}
 
+	// The game's button manager is static: drop the buttons an earlier test left in it, as ChangeSceneAt does.
+	void StartTutorial()
+	{
+		Start("tutorial", () => MTSButton.Manager.RemoveAllButtons());
+		Run("frames 30");
+	}
+
 	static bool LineShown(string name)
 	{
 		return Vectrosity.VectorLine.HostAll.Any(l => l.active && l.vectorObject.name == name);
@@ -33,8 +40,7 @@ public class LevelContentTests : GameTest
 	[Fact]
 	public void EnemiesFollowPathsShootAndDieInTheTutorial()
 	{
-		Start("tutorial");
-		Run("frames 30");
+		StartTutorial();
 		Turns(5);
 		GameObject baddie = Obj("PathBaddie");
 		Assert.True(baddie.transform.position.x < 1.3f);          // along smallbaddiepath, leftwards
@@ -42,7 +48,7 @@ public class LevelContentTests : GameTest
 		Plot();
 		Assert.True(LineShown("Shield Profile"));                   // tactical preview while paused
 		Assert.True(baddie.GetComponent<BaddieFollowPath>().line.active);
-		Assert.True(ShipThrust.achievements.bullets_fired_at_you > 0);
+		Assert.True(ShipThrust.achievements.bullets_fired_at_you > 0, output.ToString().Substring(Mathf.Max(0, output.ToString().Length - 3000)) + Obj("BulletTurret").transform.position + Obj("BulletTurret").transform.eulerAngles);
 
 		Run("collide PathBaddie Ship 10 0", "frames 2");
 		Assert.Null(Obj("PathBaddie"));
@@ -52,7 +58,7 @@ public class LevelContentTests : GameTest
 		Turns(8);
 		Assert.True(Object.FindObjectsOfType<BaddieMissileMove>().Length > 0);
 		Assert.True(ShipThrust.achievements.bullets_close_call > 0);
-		Assert.True(Obj("ForceBaddie").transform.position.x < 3.0f, "" + Obj("ForceBaddie").transform.position);  // pushed once visible
+		Assert.True(Obj("ForceBaddie").transform.position.x < 3.0f);  // pushed once visible
 		NoScriptErrors();
 	}
 }
