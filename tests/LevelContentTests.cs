@@ -17,6 +17,12 @@ public class LevelContentTests : GameTest
 		}
 	}
 
+	void TurnsUntil(System.Func<bool> done, int max = 12)
+	{
+		for (int k = 0; k < max && !done(); k++) Turns(1);
+		Assert.True(done());
+	}
+
 	float Plot()
 	{
 		Vector2 p = ScreenOf(Obj("Ship"));
@@ -48,7 +54,7 @@ public class LevelContentTests : GameTest
 		Plot();
 		Assert.True(LineShown("Shield Profile"));                   // tactical preview while paused
 		Assert.True(baddie.GetComponent<BaddieFollowPath>().line.active);
-		Assert.True(ShipThrust.achievements.bullets_fired_at_you > 0, output.ToString().Substring(Mathf.Max(0, output.ToString().Length - 3000)) + Obj("BulletTurret").transform.position + Obj("BulletTurret").transform.eulerAngles);
+		Assert.True(ShipThrust.achievements.bullets_fired_at_you > 0);
 
 		Run("collide PathBaddie Ship 10 0", "frames 2");
 		Assert.Null(Obj("PathBaddie"));
@@ -59,6 +65,52 @@ public class LevelContentTests : GameTest
 		Assert.True(Object.FindObjectsOfType<BaddieMissileMove>().Length > 0);
 		Assert.True(ShipThrust.achievements.bullets_close_call > 0);
 		Assert.True(Obj("ForceBaddie").transform.position.x < 3.0f);  // pushed once visible
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void NanodustNearTheShipIsCollectedForFiveDust()
+	{
+		StartTutorial();
+		Assert.Contains("COLLECT NANODUST", Screen());            // first-time hint from Repair Buddy
+		Assert.True(ShipThrust.achievements.tutorial_nano_dust);
+		GameObject dust = Obj("NanoDustPickup");
+		float before = 0;
+		TurnsUntil(() => { bool gone = !dust.activeSelf; if (!gone) before = ShipThrust.gamestate.nanodust; return gone; });
+		Assert.InRange(ShipThrust.gamestate.nanodust - before, 4.5f, 5f);
+		Assert.Contains("REPAIR SAY: Nanodust Collected.", output.ToString());
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void LevelScriptsCommentScrollAndHoldForTheBossUntilItsPartsAreGone()
+	{
+		StartTutorial();
+		ShipThrust ship = Find<ShipThrust>("Ship");
+		Transform cam = Camera.main.transform, bg = Obj("Background").transform;
+		TurnsUntil(() => cam.position.x > 0.8f);
+		Assert.Contains("CONTACTS AHEAD.|STAY SHARP.", Screen());   // BuddyComment passed
+		Assert.Equal(cam.position.x * 0.25f, bg.position.x, 3);     // parallax
+		Run("key B alt");
+		Assert.False(bg.gameObject.activeSelf);
+		Run("key B alt");
+		Assert.True(bg.gameObject.activeSelf);
+
+		Run("collide BossGate Ship 10 0", "frames 2");              // the gate dies and frees the boss
+		Assert.True(Obj("Boss").activeInHierarchy);
+		Assert.Equal(0f, ship.constantMoveSpeed);
+		TurnsUntil(() => output.ToString().Contains("GUN SAY: 1 missile turrets and 1 lasers to destroy!"), 25);
+		Assert.Contains("GUN SAY: Hey! He's got two of 'em!", output.ToString());
+		Assert.Matches(@"text   \(512, \d+\) ""\d+ SECS / \d+ SECS / \d+""", Screen());  // boss timer in Score
+		float camX = cam.position.x;
+		Turns(1);
+		Assert.Equal(camX, cam.position.x, 3);                     // scrolling held
+
+		Run("collide BossMissileTurret Ship 10 0", "collide BossLaser Ship 10 0");
+		Assert.NotNull(Obj("Boss"));
+		TurnsUntil(() => Obj("Boss") == null, 4);                  // all watched parts gone: boss dies
+		Assert.Equal(0.3f, ship.constantMoveSpeed);
+		Assert.Matches(@"""\d+ SECS / \d+ SECS""", Screen());            // Notify of the boss time
 		NoScriptErrors();
 	}
 }
