@@ -113,4 +113,127 @@ public class LevelContentTests : GameTest
 		Assert.Matches(@"""\d+ SECS / \d+ SECS""", Screen());            // Notify of the boss time
 		NoScriptErrors();
 	}
+
+	// Rule tests: the tutorial stays paused, so time is let run here by hand.
+	static void RunTime() { Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f; }
+
+	static GameObject Body(string name, float x, float y, out Rigidbody2D rb)
+	{
+		GameObject g = new GameObject(name);
+		g.SetActive(false);                                         // fields set before Awake, as in a scene
+		g.transform.position = new Vector3(x, y, 0);
+		rb = g.AddComponent<Rigidbody2D>();
+		rb.gravityScale = 0.5f;
+		return g;
+	}
+
+	[Fact]
+	public void PathFollowersMoveAlongTheSplineLoopEndAndGetUnstuck()
+	{
+		StartTutorial();
+		Rigidbody2D rb;
+		BaddieFollowPath loop = Body("Looper", 5, 0, out rb).AddComponent<BaddieFollowPath>();
+		loop.pathName = "loop"; loop.loopPath = true; loop.movePixelsPerSecond = 1f;
+		BaddieFollowPath once = Body("Once", 5, 1, out rb).AddComponent<BaddieFollowPath>();
+		once.pathName = "smallbaddiepath"; once.movePixelsPerSecond = 3f; once.endPathWhenStuck = true;
+		int ends = 0;
+		once.OnEndCall(g => ends++);
+		BaddieFollowPath waits = Body("Waiter", 5, -1, out rb).AddComponent<BaddieFollowPath>();
+		waits.pathName = "loop"; waits.on_trigger = true;
+		waits.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+		foreach (BaddieFollowPath f in new[] { loop, once, waits }) f.gameObject.SetActive(true);
+		Assert.Equal(0f, rb.gravityScale);                          // the path, not gravity, moves it
+
+		RunTime();
+		Run("frames 30");                                           // 0.5 s: half a unit along the loop
+		Vector2 expect = new Vector2(5, 0) + loop.line.GetPoint(0.5f) - loop.line.GetPoint(0);
+		Assert.InRange(Vector2.Distance(Obj("Looper").transform.position, expect), 0f, 0.03f);
+		Assert.Equal(new Vector3(5, -1, 0), Obj("Waiter").transform.position);
+
+		float length = loop.line.GetLength();
+		Run("trigger Waiter Ship enter", "frames " + (int)(length * 60 + 1));
+		Assert.InRange(loop.pixelsThruPath, 0.4f, 0.6f);           // wrapped round past its length
+		Assert.NotEqual(new Vector3(5, -1, 0), Obj("Waiter").transform.position);
+		Vector2 end = new Vector2(5, 1) + once.line.GetPoint(once.line.GetLength()) - once.line.GetPoint(0);
+		Assert.InRange(Vector2.Distance(Obj("Once").transform.position, end), 0f, 0.03f);
+		Assert.True(ends > 0);
+
+		for (int i = 0; i < 21; i++) Host.Collide(Obj("Once"), Obj("SpikeWall"), Vector2.zero, true);
+		Run("frames 1");
+		Assert.Null(Obj("Once").GetComponent<BaddieFollowPath>());   // stuck: gives up its path
+		Assert.Equal(0.5f, Obj("Once").GetComponent<Rigidbody2D>().gravityScale);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void BaddieDiesOnceReleasesChildrenAndIgnoresBulletImpacts()
+	{
+		StartTutorial();
+		Rigidbody2D rb;
+		GameObject block = Body("ShootableBlock1", 1, 0.5f, out rb);
+		block.AddComponent<MeshRenderer>(); block.AddComponent<BoxCollider2D>();
+		block.AddComponent<BaddieDamageModel>().enable_children_on_death = true;
+		GameObject child = new GameObject("Freed");
+		child.transform.parent = block.transform;
+		child.SetActive(false);
+		block.SetActive(true);
+		Run("frames 3");
+		Material m = block.GetComponent<Renderer>().material;
+		Assert.Equal(Color.clear, m.GetColor("_FlashColor"));
+
+		GameObject shot = new GameObject("Shot");
+		shot.tag = "IgnoreImpactDamage"; shot.AddComponent<BoxCollider2D>();
+		Host.Collide(block, shot, new Vector2(9, 0));              // bullets do their damage, not impacts
+		Run("frames 1");
+		Assert.NotNull(Obj("ShootableBlock1"));
+		Assert.Equal(Color.clear, m.GetColor("_FlashColor"));
+		Host.Collide(block, Obj("Ship"), new Vector2(2, 0));
+		Run("frames 1");
+		Assert.Equal(Color.red, m.GetColor("_FlashColor"));        // flashes when hit
+		Run("frames 2");
+		Assert.Equal(Color.clear, m.GetColor("_FlashColor"));
+
+		int explosions = Object.FindObjectsOfType<Explosion1Script>().Length;
+		Host.Collide(block, Obj("Ship"), new Vector2(4, 0));
+		Host.Collide(block, Obj("Ship"), new Vector2(4, 0));
+		Run("frames 2");
+		Assert.Null(Obj("ShootableBlock1"));
+		Assert.Equal(1, ShipThrust.achievements.bricks_broken);     // once, and as a brick
+		Assert.Equal(0, ShipThrust.achievements.kills);
+		Assert.Equal(explosions + 1, Object.FindObjectsOfType<Explosion1Script>().Length);
+		Assert.True(child.activeSelf);
+		Assert.Null(child.transform.parent);
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void ShootersFireOnlyWithinTheirConeAimingAtTheShip()
+	{
+		StartTutorial();
+		Rigidbody2D rb;
+		foreach (var (name, x, y) in new[] { ("InCone", 0.5f, -0.8f), ("OutOfCone", 1.2f, -0.3f) })
+		{
+			GameObject g = Body(name, x, y, out rb);
+			rb.isKinematic = true;
+			g.AddComponent<MeshRenderer>();
+			new GameObject("ForwardGun").transform.parent = g.transform;
+			g.transform.FindChild("ForwardGun").localPosition = Vector3.zero;
+			BulletShooterBaddie s = g.AddComponent<BulletShooterBaddie>();
+			s.pattern = new[] { 0.5f };
+			g.SetActive(true);
+		}
+		RunTime();
+		Run("frames 40");                                           // one shot each, in 0.5 s
+		Assert.Equal(1, ShipThrust.achievements.bullets_fired_at_you);
+		BaddieBulletMove bullet = Object.FindObjectsOfType<BaddieBulletMove>().Single();
+		Vector2 from = new Vector2(0.5f, -0.8f), toShip = (Vector2)Obj("Ship").transform.position - from;
+		Vector2 flown = (Vector2)bullet.transform.position - from;
+		Assert.True(flown.magnitude > 0.05f);
+		Assert.InRange(Vector2.Angle(flown, toShip), 0f, 3f);       // aimed at the ship
+
+		Find<BulletShooterBaddie>("OutOfCone").cone_of_fire = false;
+		Run("frames 30");
+		Assert.Equal(3, ShipThrust.achievements.bullets_fired_at_you);
+		NoScriptErrors();
+	}
 }
