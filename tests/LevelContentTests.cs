@@ -31,10 +31,9 @@ public class LevelContentTests : GameTest
 		return y;
 	}
 
-	// The game's button manager is static: drop the buttons an earlier test left in it, as ChangeSceneAt does.
 	void StartTutorial()
 	{
-		Start("tutorial", () => MTSButton.Manager.RemoveAllButtons());
+		Start("tutorial");
 		Run("frames 30");
 	}
 
