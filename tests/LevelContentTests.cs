@@ -87,9 +87,19 @@ public class LevelContentTests : GameTest
 		StartTutorial();
 		ShipThrust ship = Find<ShipThrust>("Ship");
 		Transform cam = Camera.main.transform, bg = Obj("Background").transform;
+		Renderer eyes = Obj("Eyes").GetComponent<Renderer>();
+		bool blinked = false;
+		for (int i = 0; i < 20; i++) { Run("frames 1"); blinked |= !eyes.enabled; }
+		Assert.True(blinked);                                        // buddy eyes flash on low power
+		Assert.Equal(3.2f, Mathf.Abs(bg.localScale.x), 3);           // resized to the camera's width
 		TurnsUntil(() => cam.position.x > 0.8f);
 		Assert.Contains("CONTACTS AHEAD.|STAY SHARP.", Screen());   // BuddyComment passed
 		Assert.Equal(cam.position.x * 0.25f, bg.position.x, 3);     // parallax
+		string screen = Screen();
+		Assert.Contains("GUN BUDDY ONLINE", screen);                 // set pieces talk
+		Assert.Contains("\"I, MARUNDUS, LAST OF MY ENSLAVED PEOPLE AND SOON", screen);
+		Assert.NotEqual(0f, Obj("WavingArm").transform.eulerAngles.z);
+		Assert.True(Obj("FadeSign").GetComponent<Renderer>().material.color.a > 0.5f);
 		Run("key B alt");
 		Assert.False(bg.gameObject.activeSelf);
 		Run("key B alt");
