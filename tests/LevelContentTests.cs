@@ -137,7 +137,7 @@ public class LevelContentTests : GameTest
 	}
 
 	[Fact]
-	public void PathFollowersMoveAlongTheSplineLoopEndAndGetUnstuck()
+	public void PathFollowersMoveAlongTheSplineLoopEndBendAndGetUnstuck()
 	{
 		StartTutorial();
 		Rigidbody2D rb;
@@ -150,7 +150,12 @@ public class LevelContentTests : GameTest
 		BaddieFollowPath waits = Body("Waiter", 5, -1, out rb).AddComponent<BaddieFollowPath>();
 		waits.pathName = "loop"; waits.on_trigger = true;
 		waits.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-		foreach (BaddieFollowPath f in new[] { loop, once, waits }) f.gameObject.SetActive(true);
+		waits.gameObject.AddComponent<MeshRenderer>();
+		BaddieFollowPath bent = Body("Bent", 5, -2.5f, out rb).AddComponent<BaddieFollowPath>();
+		bent.pathName = "smallbaddiepath"; bent.movePixelsPerSecond = 3f;
+		foreach (BaddieFollowPath f in new[] { loop, once, waits, bent }) f.gameObject.SetActive(true);
+		GameObject well = (GameObject)Object.Instantiate(Resources.Load("GravityWell"), new Vector3(4.3f, -2.7f, 0), Quaternion.identity);
+		well.GetComponent<GravityWell>().radius = 0.5f;             // bends only the path passing it
 		Assert.Equal(0f, rb.gravityScale);                          // the path, not gravity, moves it
 
 		RunTime();
@@ -166,6 +171,8 @@ public class LevelContentTests : GameTest
 		Vector2 end = new Vector2(5, 1) + once.line.GetPoint(once.line.GetLength()) - once.line.GetPoint(0);
 		Assert.InRange(Vector2.Distance(Obj("Once").transform.position, end), 0f, 0.03f);
 		Assert.True(ends > 0);
+		Vector2 straight = (Vector2)Obj("Once").transform.position - new Vector2(5, 1);
+		Assert.True(Vector2.Distance((Vector2)bent.transform.position - new Vector2(5, -2.5f), straight) > 0.1f);
 
 		for (int i = 0; i < 21; i++) Host.Collide(Obj("Once"), Obj("SpikeWall"), Vector2.zero, true);
 		Run("frames 1");
