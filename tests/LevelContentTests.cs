@@ -61,7 +61,12 @@ public class LevelContentTests : GameTest
 		Assert.Contains(Object.FindObjectsOfType<DustCloseToShip>(), d => d.name.StartsWith("NanoDust") && d.gameObject.activeSelf);
 
 		Turns(8);
-		Assert.True(Object.FindObjectsOfType<BaddieMissileMove>().Length > 0);
+		BaddieMissileMove missile = Object.FindObjectsOfType<BaddieMissileMove>().First();
+		Host.Collide(missile.gameObject, Obj("Ship"), Vector2.zero);
+		Run("frames 2");
+		Assert.False(missile.gameObject.activeSelf);               // exploded on the ship
+		Assert.Contains("REPAIR SAY: OOF!", output.ToString());
+		Assert.NotEmpty(Obj("LaserTurret").GetComponentsInChildren<LaserDamage>(true));
 		Assert.True(ShipThrust.achievements.bullets_close_call > 0);
 		Assert.True(Obj("ForceBaddie").transform.position.x < 3.0f);  // pushed once visible
 		NoScriptErrors();
