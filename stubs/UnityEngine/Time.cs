@@ -5,9 +5,9 @@ namespace UnityEngine
     {
         internal static float unscaled;
         static float scale = 1f;
-        // Scaled time; inside FixedUpdate the fixed-step time, as in Unity.
+        // Scaled time; inside FixedUpdate the fixed-step time and delta (as the step began), as in Unity.
         public static float time { get { return (float)(Host.inFixed ? Host.fixedTime : Host.time); } }
-        public static float deltaTime { get { return Host.inFixed ? fixedDeltaTime : unscaled * scale; } }
+        public static float deltaTime { get { return Host.inFixed ? Host.fixedStep : unscaled * scale; } }
         public static float fixedTime { get { return (float)Host.fixedTime; } }
         // Unity keeps the fixed step at 0.0001 s at least (setting 0 gives that).
         public static float fixedDeltaTime { get { return fixedDelta; } set { fixedDelta = value < 0.0001f ? 0.0001f : value; } }
