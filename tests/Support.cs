@@ -16,7 +16,6 @@ public abstract class GameTest
 	protected void Start(string scene, Action beforeStart = null)
 	{
 		Host.DataPath = Path.Combine(Path.GetTempPath(), "mts-test-" + Guid.NewGuid().ToString("N"));
-		MTSButton.Manager.RemoveAllButtons();   // the game's static button list: empty as in a fresh process
 		Game.Setup();
 		FreshStatics();
 		Host.Out = output;

@@ -9,9 +9,7 @@ namespace UnityEngine
         public static float time { get { return (float)(Host.inFixed ? Host.fixedTime : Host.time); } }
         public static float deltaTime { get { return Host.inFixed ? Host.fixedStep : unscaled * scale; } }
         public static float fixedTime { get { return (float)Host.fixedTime; } }
-        // Unity keeps the fixed step at 0.0001 s at least (setting 0 gives that).
-        public static float fixedDeltaTime { get { return fixedDelta; } set { fixedDelta = value < 0.0001f ? 0.0001f : value; } }
-        static float fixedDelta = 0.02f;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get { return scale; } set { scale = value < 0 ? 0 : value; } }
         // Advances by the frame time whatever timeScale is.
         public static float realtimeSinceStartup { get { return (float)Host.realTime; } }
