@@ -15,9 +15,6 @@ public class iTween : MonoBehaviour
     static float fadeLevel;
     static iTween() { Host.OnReset += () => { fadeObject = null; fadeLevel = 0f; }; }
 
-    /// <summary>Host: how dark the camera fade is now (0 clear .. 1 covered); 0 without a fade object.</summary>
-    public static float HostCameraFade { get { return fadeObject != null ? fadeLevel : 0f; } }
-
     Kind kind;
     Dictionary<string, object> args;
     float time, delay, elapsed, lastReal, applied;
