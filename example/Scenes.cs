@@ -87,7 +87,7 @@ public static partial class Game
         return t;
     }
 
-    /// The main camera (orthographic, 2.4 world units high, tagged MainCamera) and Vectrosity's "VectorCam".
+    /// The main camera (orthographic, 2.4 world units high, tagged MainCamera).
     static GameObject BuildCameras(float x, float y)
     {
         GameObject g = Obj("Main Camera", x, y);
@@ -99,9 +99,6 @@ public static partial class Game
         g.AddComponent<AudioSource>();
         g.AddComponent<AudioSource>();
         g.AddComponent<AudioSource>();
-        GameObject v = Obj("VectorCam", 0, 0);
-        v.transform.position = new Vector3(0, 0, -100);
-        v.AddComponent<Camera>().orthographicSize = 1.2f;
         return g;
     }
 }

@@ -7,9 +7,6 @@ public static partial class Game
 {
     const int ShipLayer = 8, BaddieLayer = 9, WallLayer = 10;
 
-    /// Whether the tutorial opens on the subsystem repair screen (ShipThrust.showRepairs) rather than paused.
-    public static bool ShowRepairs = false;
-
     static void BuildTutorial()
     {
         BuildTheme(MTSSoundManager.AvailableMusic.Level1);
@@ -67,7 +64,7 @@ public static partial class Game
         ShipThrust st = ship.AddComponent<ShipThrust>();
         st.lineColour = Color.cyan; st.lineColourSelected = Color.white;
         st.lineMaterial = Mat("ShipLine"); st.lineMaterialMenu = Mat("ShipLineMenu");
-        st.showRepairs = ShowRepairs;
+        st.showRepairs = false;   // the tutorial opens paused, not on the subsystem repair screen
         ship.AddComponent<RepairLogic>().buttonLine = Mat("RepairButtonLine");
         ship.AddComponent<Weapon_NormalShot>().icon = Mat("IconNormalShot");
         Weapon_NormalShot_Base w = ship.AddComponent<Weapon_FastShot>(); w.icon = Mat("IconFastShot"); w.weaponName = "Fast Shot";

@@ -23,7 +23,7 @@ public class TriggerSinkMonoBehaviour : MonoBehaviour
 	public bool isTriggered()
 	{
 		// what was destroyed or switched off inside never leaves
-		inside.RemoveAll(c => c == null || !c.gameObject.activeSelf);
+		inside.RemoveAll(c => c == null || !c.gameObject.activeInHierarchy || !c.enabled);
 		return inside.Count > 0;
 	}
 }

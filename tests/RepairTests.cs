@@ -9,8 +9,8 @@ using Xunit;
 
 public class RepairTests : GameTest, IDisposable
 {
-	// RepairLogic keeps its SubsystemStatus in a static and the example reads Game.ShowRepairs at build: leave both as found.
-	public void Dispose() { Game.ShowRepairs = false; RepairLogic.subsystemStatus = null; }
+	// RepairLogic keeps its SubsystemStatus in a static: leave it as found.
+	public void Dispose() { RepairLogic.subsystemStatus = null; }
 
 	static GameState State { get { return ShipThrust.gamestate; } }
 
@@ -136,11 +136,8 @@ public class RepairTests : GameTest, IDisposable
 	[Fact]
 	public void RepairScreenBuysSubsystemsWithDustShowsErrorsSavesAndAutoShotGatesTheNormalShot()
 	{
-		Start("tutorial", () =>
-		{
-			Game.ShowRepairs = true;
-			RepairLogic.subsystemStatus = new SubsystemStatus { total_nanodust = 8, auto_shot = false };
-		});
+		Start("tutorial", () => RepairLogic.subsystemStatus = new SubsystemStatus { total_nanodust = 8, auto_shot = false });
+		Find<ShipThrust>("Ship").showRepairs = true;   // a level set to open on the repair screen
 		Run("frames 30");
 		Assert.Equal(ShipState.Repair, Find<ShipThrust>("Ship").getShipState());
 		Assert.Contains("\"NANODUST: 8\"", Screen());
@@ -157,7 +154,9 @@ public class RepairTests : GameTest, IDisposable
 		Move(300, 0);
 		Assert.Equal(fired, ShipThrust.achievements.bullets_fired);   // no auto shot, no normal shot
 
-		Run("key R", "frames 30");   // the level again opens on the repair screen
+		Run("key R");
+		Find<ShipThrust>("Ship").showRepairs = true;   // the reloaded level opens on the repair screen again
+		Run("frames 30");
 		Assert.Equal(ShipState.Repair, Find<ShipThrust>("Ship").getShipState());
 		Run("click 165 533", "frames 30");   // AUTO SHOT bought
 		Assert.True(RepairLogic.subsystemStatus.auto_shot);

@@ -15,27 +15,6 @@ public class RadialMenuLayout : RadialLayout
         ShowMenu(transform.position, columns);
     }
 
-    public override void Show()
-    {
-        if (buttons == null)
-        {
-            return;
-        }
-        foreach (List<MTSButton> column in buttons)
-        {
-            foreach (MTSButton button in column)
-            {
-                button.Show();
-            }
-        }
-        crosshairs.active = true;
-    }
-
-    public override void Hide()
-    {
-        HideMenu();
-    }
-
     public override void Close()
     {
         DestroyMenuButtons();

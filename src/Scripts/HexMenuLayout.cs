@@ -21,21 +21,7 @@ public class HexMenuLayout : HexLayout {
 		{
 			return;
 		}
-		if (columns != buttons)
-		{
-			ShowMenu(transform.position, columns);
-		}
-		else
-		{
-			foreach (List<MTSButton> column in buttons)
-			{
-				foreach (MTSButton button in column)
-				{
-					button.Show();
-				}
-			}
-			crosshairs.active = true;
-		}
+		ShowMenu(transform.position, columns);
 		DestroyLabels();
 		for (int i = 0; i < columns.Count && i < labels.Count; i++)
 		{
@@ -46,15 +32,6 @@ public class HexMenuLayout : HexLayout {
 			MTSButton first = columns[i][0];
 			labelTexts.Add(new VectorTextLabel(first.screen_position + new Vector2(first.getDiameter() * 0.6f, 0), lineColour,
 				VectorTextLabel.FontSize.Small, labels[i], VectorTextLabel.HorizAlign.Left, VectorTextLabel.VertAlign.Middle, 12));
-		}
-	}
-
-	public override void Hide()
-	{
-		HideMenu();
-		foreach (VectorTextLabel label in labelTexts)
-		{
-			label.Hide();
 		}
 	}
 

@@ -15,10 +15,6 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        // Host-visible log of PlayClipAtPoint calls: "clip name @ position, volume".
-        public static readonly List<string> PlayedAtPoint = new List<string>();
-        static AudioSource() { Host.OnReset += () => PlayedAtPoint.Clear(); }
-
         public AudioClip clip;
         public float volume = 1f;
         public float pitch = 1f;
@@ -46,7 +42,7 @@ namespace UnityEngine
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
-            PlayedAtPoint.Add((clip != null ? clip.name : "null") + " @ " + position + ", " + volume);
+            Host.Out.WriteLine("[Audio] " + (clip != null ? clip.name : "null") + " @ " + position + ", " + volume);
         }
     }
 }

@@ -116,17 +116,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            if (name.Contains("/"))
-            {
-                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (GameObject g in Host.objects)
-                    if (g.trans.parentT == null && g.name == parts[0] && g.activeInHierarchy)
-                    {
-                        Transform t = parts.Length > 1 ? g.trans.FindChild(parts[1]) : g.trans;
-                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                    }
-                return null;
-            }
             foreach (GameObject g in Host.objects) if (g.name == name && !g.destroyed && g.activeInHierarchy) return g;
             return null;
         }

@@ -19,7 +19,7 @@ namespace UnityEngine
         public int GetInstanceID() { return id; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return id; }
-        public override bool Equals(object o) { return this == (o as Object); }
+        public override bool Equals(object o) { return (o == null || o is Object) && this == (Object)o; }
 
         static bool Dead(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -73,7 +73,11 @@ namespace UnityEngine
                 root.name = src.name + "(Clone)";
                 if (pos.HasValue) { root.transform.localPosition = pos.Value; root.transform.localRotation = rot; }
                 foreach (var kv in map)
-                    if (kv.Key is Component && !(kv.Key is Transform)) CopyFields(kv.Key, kv.Value, map);
+                    if (kv.Key is Component && !(kv.Key is Transform))
+                    {
+                        CopyFields(kv.Key, kv.Value, map);
+                        if (kv.Key is Behaviour b) ((Behaviour)kv.Value).enabled = b.enabled;
+                    }
             }
             finally { Host.defer--; }
             if (Host.defer == 0) root.ActivateTree();

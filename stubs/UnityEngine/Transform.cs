@@ -73,18 +73,11 @@ namespace UnityEngine
             return Div(Inv(localRotation) * (v - localPosition), localScale);
         }
 
-        // A child by name (inactive ones too); "a/b" goes down the path.
+        // A direct child by name (inactive ones too).
         public Transform FindChild(string name)
         {
-            Transform t = this;
-            foreach (string part in name.Split('/'))
-            {
-                Transform found = null;
-                foreach (Transform c in t.children) if (c.name == part) { found = c; break; }
-                if (found == null) return null;
-                t = found;
-            }
-            return t;
+            foreach (Transform c in children) if (c.name == name) return c;
+            return null;
         }
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }

@@ -37,7 +37,6 @@ public class ObjectPoolFactory<T> where T : MonoBehaviour, IPoolableInit {
 			for (int i = 0; i < batchSize; i++)
 			{
 				GameObject clone = (GameObject)Object.Instantiate(prefab);
-				clone.name = prefab_name + " (pooled " + pool.Count + ")";
 				clone.SetActive(false);
 				T pooled = clone.GetComponent<T>();
 				pool.Add(pooled);
