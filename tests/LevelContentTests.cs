@@ -87,6 +87,31 @@ public class LevelContentTests : GameTest
 	}
 
 	[Fact]
+	public void DustDroppedByAKillAwayFromTheShipWaitsThereUntilTheShipReachesIt()
+	{
+		StartTutorial();
+		var gains = new System.Collections.Generic.List<float>();
+		float last = ShipThrust.gamestate.nanodust;
+		ShipThrust.gamestate.nanodust_observers.Add(d => { if (d > last) gains.Add(d - last); last = d; });
+		Run("collide PathBaddie SpikeWall 10 0", "frames 30");   // the path baddie drops its dust far from the ship
+		Assert.Contains("\"DUST: 30\"", Screen());
+		MoveShipTo(new Vector2(920, 400));                        // below the tutorial's own pickup
+		Assert.Empty(gains);
+		GameObject dust = Obj("NanoDust(Clone)");
+		MoveShipTo(ScreenOf(dust));
+		Assert.False(dust.activeSelf);
+		Assert.Equal(new[] { 5f }, gains);
+		NoScriptErrors();
+	}
+
+	void MoveShipTo(Vector2 to)
+	{
+		Vector2 from = ScreenOf(Obj("Ship"));
+		string end = Mathf.RoundToInt(to.x) + " " + Mathf.RoundToInt(to.y);
+		Run("drag " + Mathf.RoundToInt(from.x) + " " + Mathf.RoundToInt(from.y) + " " + end, "dblclick " + end, "frames 200");
+	}
+
+	[Fact]
 	public void LevelScriptsCommentScrollAndHoldForTheBossUntilItsPartsAreGone()
 	{
 		StartTutorial();

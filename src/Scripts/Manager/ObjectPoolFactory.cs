@@ -1,10 +1,12 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// Hands out pooled copies of a prefab from Resources. The pool grows by
-// batchSize clones whenever nothing in it is available.
+// Hands out pooled copies of a prefab from Resources. The pool grows by one
+// copy whenever nothing in it is available.
 public class ObjectPoolFactory<T> where T : MonoBehaviour, IPoolableInit {
 
+	// Set by BaddieBulletFactory; a copy made ahead of need would come alive at
+	// the prefab's place, so the pool grows one copy at a time.
 	public static int batchSize = 10;
 
 	static Dictionary<string, List<T>> pools = new Dictionary<string, List<T>>();
@@ -28,23 +30,9 @@ public class ObjectPoolFactory<T> where T : MonoBehaviour, IPoolableInit {
 		T found = pool.Find(p => p.isAvailable());
 		if (found == null)
 		{
-			GameObject prefab = Resources.Load(prefab_name) as GameObject;
-			if (prefab == null)
-			{
-				Debug.LogError("ObjectPoolFactory: no prefab called " + prefab_name);
-				return null;
-			}
-			for (int i = 0; i < batchSize; i++)
-			{
-				GameObject clone = (GameObject)Object.Instantiate(prefab);
-				clone.SetActive(false);
-				T pooled = clone.GetComponent<T>();
-				pool.Add(pooled);
-				if (found == null)
-				{
-					found = pooled;
-				}
-			}
+			// A new copy comes alive (Awake, OnEnable) where it is handed out, not at the prefab's place.
+			found = ((GameObject)Object.Instantiate(Resources.Load(prefab_name), position, rotation)).GetComponent<T>();
+			pool.Add(found);
 		}
 		found.Init(position, rotation);
 		return found;
