@@ -77,6 +77,11 @@ public static partial class Game
             case "screen": PrintScreen(); break;
             case "where": Where(line.Substring(line.IndexOf(' ') + 1)); break;
             case "load": Host.LoadScene(a[1]); break;
+            case "record":
+                Camera.main.gameObject.AddComponent<RecordVideo>();
+                foreach (tk2dSprite s in UnityEngine.Object.FindObjectsOfType<tk2dSprite>()) s.gameObject.AddComponent<VideoElement>();
+                break;
+            case "replay": Camera.main.GetComponent<tk2dCamera>().StartCoroutine(VideoElement.PlayBack()); break;
             default: Out.WriteLine("unknown command: " + line); break;
         }
     }

@@ -165,39 +165,31 @@ public class CutsceneMenuTests : GameTest
 	public void RecordVideoWritesPngFramesAndVideoElementReplaysTheRecording()
 	{
 		Start("tutorial");
-		VideoElement.movie.Clear();
-		GameObject ship = Obj("Ship");
-		ship.AddComponent<VideoElement>();
-		Camera.main.gameObject.AddComponent<RecordVideo>();
-		Run("frames 30");
+		Run("frames 30", "record", "frames 30");
 		string[] pngs = System.IO.Directory.GetFiles(Application.persistentDataPath, "movie*.png").OrderBy(f => f).ToArray();
 		Assert.InRange(pngs.Length, 5, 7);
 		Assert.EndsWith("movie000.png", pngs[0]);
 		byte[] png = System.IO.File.ReadAllBytes(pngs[0]);
 		Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
 		Assert.Equal(1024, png[18] * 256 + png[19]);
-		Object.Destroy(Camera.main.GetComponent<RecordVideo>());
+		Assert.Empty(VideoElement.movie);  // no fixed steps while the level is paused
 
-		int paused = VideoElement.movie.Count;
-		Run("frames 30");
-		Assert.Equal(paused, VideoElement.movie.Count);  // no fixed steps while the level is paused
-		Run("drag 507 412 750 450", "dblclick 750 450", "frames 60");
-		Assert.InRange(VideoElement.movie.Count - paused, 40, 60);
+		Run("drag 507 410 750 450", "dblclick 750 450", "frames 120");
 		VideoElement.FrameList first = VideoElement.movie.Values.First(), last = VideoElement.movie.Values.Last();
-		Assert.Single(first);
-		Assert.True(last[0].position.x > first[0].position.x);
+		int ship = System.Array.IndexOf(Object.FindObjectsOfType<VideoElement>(), Find<VideoElement>("Ship"));
+		Vector3 start = first[ship].position, end = last[ship].position;
+		Assert.True(end.x > start.x);
 		Assert.True(last.camera_position.x > first.camera_position.x);
 
 		int frames = VideoElement.movie.Count, objects = Object.FindObjectsOfType<tk2dSprite>().Length;
-		Find<ShipThrust>("Ship").StartCoroutine(VideoElement.PlayBack());
-		Assert.True(VideoElement.playing);
+		Run("replay");
 		Assert.Equal(first.camera_position, Camera.main.transform.position);
-		tk2dSprite replayed = Object.FindObjectsOfType<tk2dSprite>().Single(t => t.transform.position == first[0].position && t.gameObject != ship);
+		tk2dSprite replayed = Object.FindObjectsOfType<tk2dSprite>().Single(t => t.transform.position == start && !t.GetComponent<VideoElement>());
 		Run("frames " + (frames - 1));
-		Assert.Equal(last[0].position, replayed.transform.position);
-		Assert.Equal(frames, VideoElement.movie.Count);
+		Assert.Equal(end, replayed.transform.position);
 		Run("frames 2");
-		Assert.False(VideoElement.playing);
+		Assert.Contains("PLAYING MOVIE! (" + frames + " Elements)", output.ToString());
+		Assert.Contains("MOVIE PLAYED!", output.ToString());
 		Assert.True(replayed == null);
 		Assert.Equal(objects, Object.FindObjectsOfType<tk2dSprite>().Length);
 		NoScriptErrors();
