@@ -20,6 +20,7 @@ public static partial class Game
         Host.RegisterScene("titlescreen", BuildTitleScreen);
         Host.RegisterScene("intro", BuildIntro);
         Host.RegisterScene("tutorial", BuildTutorial);
+        Host.RegisterScene("greenlight_1", BuildTutorial);
     }
 
     public static void Start(string scene)

@@ -1,5 +1,6 @@
 // The "tutorial" level: ship with every weapon and RepairLogic, dashboard with its buddies, theme, anchors,
 // camera with FollowShip, paths, checkpoints, and one of each level script placed ahead of the ship.
+// "greenlight_1" is the same level opening, as levels do, on the subsystem repair screen.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -64,7 +65,7 @@ public static partial class Game
         ShipThrust st = ship.AddComponent<ShipThrust>();
         st.lineColour = Color.cyan; st.lineColourSelected = Color.white;
         st.lineMaterial = Mat("ShipLine"); st.lineMaterialMenu = Mat("ShipLineMenu");
-        st.showRepairs = false;   // the tutorial opens paused, not on the subsystem repair screen
+        if (Application.loadedLevelName == "tutorial") st.showRepairs = false;   // the tutorial opens paused, not on the subsystem repair screen
         ship.AddComponent<RepairLogic>().buttonLine = Mat("RepairButtonLine");
         ship.AddComponent<Weapon_NormalShot>().icon = Mat("IconNormalShot");
         Weapon_NormalShot_Base w = ship.AddComponent<Weapon_FastShot>(); w.icon = Mat("IconFastShot"); w.weaponName = "Fast Shot";

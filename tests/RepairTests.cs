@@ -1,17 +1,12 @@
 // Jobs 7, 8 and 11: damage and Repair Buddy, the loadout screen, the subsystem repair screen; and the rules
 // under them (repair-policy exclusivity, subsystem costs and prerequisites, inventory consume and priorities).
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Vectrosity;
 using Xunit;
 
-public class RepairTests : GameTest, IDisposable
+public class RepairTests : GameTest
 {
-	// RepairLogic keeps its SubsystemStatus in a static: leave it as found.
-	public void Dispose() { RepairLogic.subsystemStatus = null; }
-
 	static GameState State { get { return ShipThrust.gamestate; } }
 
 	/// Plots a move from the ship's end point by (dx, dy) pixels and runs it.
@@ -136,8 +131,7 @@ public class RepairTests : GameTest, IDisposable
 	[Fact]
 	public void RepairScreenBuysSubsystemsWithDustShowsErrorsSavesAndAutoShotGatesTheNormalShot()
 	{
-		Start("tutorial", () => RepairLogic.subsystemStatus = new SubsystemStatus { total_nanodust = 8, auto_shot = false });
-		Find<ShipThrust>("Ship").showRepairs = true;   // a level set to open on the repair screen
+		Start("greenlight_1", () => new SubsystemStatus { total_nanodust = 8, auto_shot = false }.Save());   // an earlier game's save
 		Run("frames 30");
 		Assert.Equal(ShipState.Repair, Find<ShipThrust>("Ship").getShipState());
 		Assert.Contains("\"NANODUST: 8\"", Screen());
@@ -154,9 +148,7 @@ public class RepairTests : GameTest, IDisposable
 		Move(300, 0);
 		Assert.Equal(fired, ShipThrust.achievements.bullets_fired);   // no auto shot, no normal shot
 
-		Run("key R");
-		Find<ShipThrust>("Ship").showRepairs = true;   // the reloaded level opens on the repair screen again
-		Run("frames 30");
+		Run("key R", "frames 30");   // the reloaded level opens on the repair screen again
 		Assert.Equal(ShipState.Repair, Find<ShipThrust>("Ship").getShipState());
 		Run("click 165 533", "frames 30");   // AUTO SHOT bought
 		Assert.True(RepairLogic.subsystemStatus.auto_shot);
@@ -167,10 +159,9 @@ public class RepairTests : GameTest, IDisposable
 		Assert.False(RepairLogic.subsystemStatus.med_shot_power);
 
 		Run("key A", "frames 2");
-		Assert.True(File.Exists(SubsystemStatus.getLoadSaveFilename()));
-		Assert.True(SubsystemStatus.Load().auto_shot);
+		Assert.True(SubsystemStatus.Load().auto_shot);   // A saved over the earlier save
 
-		Run("click 909 179", "frames 30", "key F1 alt shift", "frames 2");
+		Run("click 909 179", "frames 30", "click 952 69", "frames 30", "key F1 alt shift", "frames 2");   // DONE, then the loadout screen: Continue
 		fired = ShipThrust.achievements.bullets_fired;
 		Move(300, 0);
 		Assert.True(ShipThrust.achievements.bullets_fired > fired);

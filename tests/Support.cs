@@ -31,6 +31,8 @@ public abstract class GameTest
 		foreach (FieldInfo f in fresh.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			f.SetValue(MTSButton.Manager, f.GetValue(fresh));
 		ShipThrust.boss_start_real_time = ShipThrust.boss_start_elapsed_time = 0;
+		VideoElement.movie.Clear();
+		RepairLogic.subsystemStatus = null;
 		typeof(MTSSoundManager).GetField("_audioSources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MTSSoundManager.instance, null);
 	}
 
