@@ -10,12 +10,14 @@ public static partial class Game
     static void BuildIntro()
     {
         BuildTheme(MTSSoundManager.AvailableMusic.BossFight10);
-        BuildCameras(0, 0);
+        // The room is shot wider than a level (120 px a unit): the ship's lines 3 units right of it and
+        // the pilots' 154 px buttons fit the 1024x768 screen.
+        BuildCameras(0, 0).GetComponent<Camera>().orthographicSize = 3.2f;
 
         // The room the IntroController directs; starts inactive, the planet scene switches it on.
         GameObject room = Obj("IntroRoot", 0, 0);
         Transform rt = room.transform;
-        GameObject planetWindow = Obj("PlanetInWindow", 1.2f, 0.8f, rt); Sprite(planetWindow, "Planet/0");
+        GameObject planetWindow = Obj("PlanetInWindow", 2f, 1.6f, rt); Sprite(planetWindow, "Planet/0");
         foreach (string n in new[] { "Room", "Tractor", "Cake", "Table", "Bulkheads", "Anchor" })
         {
             GameObject g = Obj(n, 0, 0, rt);
@@ -28,23 +30,23 @@ public static partial class Game
             GameObject l = Obj(layer, 0, 0, tiles.transform);
             for (int i = 0; i < 5; i++) Obj("Chunk 0 " + i, i * 0.64f - 1.28f, 0, l.transform);
         }
-        GameObject speaker = Obj("SpeakerLeft", -1.2f, 0.9f, rt);
+        GameObject speaker = Obj("SpeakerLeft", -3.2f, 2.4f, rt);
         Bubble(speaker); speaker.AddComponent<SpeakerScript>();
-        GameObject announcer = Obj("Announcer", -0.8f, -0.3f, rt);
+        GameObject announcer = Obj("Announcer", -2.1f, -0.8f, rt);
         Sprite(announcer, "intro_people/8"); Body(announcer).mass = RoomMass; Bubble(announcer);
         announcer.AddComponent<AnnouncerScript>();
-        GameObject ship = Obj("IntroShip", -1.4f, -0.5f, rt);
+        GameObject ship = Obj("IntroShip", -5.2f, -0.3f, rt);
         Sprite(ship, "MTS-MainShip-OrigSize/0"); Body(ship).mass = RoomMass; Bubble(ship);
         ship.AddComponent<IntroShip>();
         for (int i = 0; i < 3; i++)
         {
-            GameObject c = Obj("Crowd" + i, -0.3f + 0.3f * i, -0.8f, rt);
+            GameObject c = Obj("Crowd" + i, 2f + 0.8f * i, -2f, rt);
             Sprite(c, "intro_people/0"); Body(c).mass = RoomMass; c.AddComponent<CrowdScript>();
         }
         string[] jobs = { "Janitor", "Chef", "Accountant" };
         for (int i = 0; i < jobs.Length; i++)
         {
-            GameObject p = Obj("Pilot" + i, 0.6f + 0.3f * i, -0.8f, rt);
+            GameObject p = Obj("Pilot" + i, -2.6f + 2f * i, -2f, rt);
             Sprite(p, "intro_people/3"); Body(p).mass = RoomMass;
             SelectablePilot sp = p.AddComponent<SelectablePilot>();
             sp.job_title = jobs[i]; sp.lineMaterial = Mat("PilotLine"); sp.lineColour = Color.cyan;

@@ -1,6 +1,7 @@
 // Jobs 15-20: intro cutscene, title screen, sound and music, recording, menu layouts, text labels.
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -8,10 +9,15 @@ public class CutsceneMenuTests : GameTest
 {
 	static MTSButton Button(string text) { return Object.FindObjectsOfType<MTSButton>().FirstOrDefault(b => b.text == text); }
 
-	void ClickButton(string text)
+	void ClickButton(string text) { Click(Button(text).screen_position); }
+
+	void Click(Vector2 p) { Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", p.x, p.y)); }
+
+	// The screen point printed before the text that starts with the given words.
+	Vector2 OnScreen(string start)
 	{
-		Vector2 p = Button(text).screen_position;
-		Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", p.x, p.y));
+		Match m = Regex.Match(Screen(), @"\((-?\d+), (-?\d+)\) """ + Regex.Escape(start));
+		return new Vector2(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
 	}
 
 	[Fact]
@@ -25,19 +31,20 @@ public class CutsceneMenuTests : GameTest
 		string s = Screen();
 		Assert.Contains("SHIP LIFE SIGNS:", s);
 		Assert.Contains("PRIORITY ONE - ACQUIRE PILOT", s);
+		Assert.True(new Rect(0, 0, 1024, 768).Contains(OnScreen("GHOST BUDDY")));
 		Assert.True(Obj("Crowd0").GetComponent<Rigidbody2D>().gravityScale == 0);
 		Assert.True(Obj("IntroRoot").GetComponent<AudioSource>().isPlaying);
 		tk2dSprite ship = Find<tk2dSprite>("IntroShip");
 		Assert.Equal("MTS-MainShip-OrigSize/3", ship.HostSpriteName);
-		float gap = Vector3.Distance(Obj("Pilot1").transform.position, ship.transform.position);
-		ClickButton("Chef");
+		float gap = Vector3.Distance(Obj("Pilot2").transform.position, ship.transform.position);
+		Click(OnScreen("Accountant"));
 		Run("frames 150");
-		Assert.Contains("MISMATCH SERVICE RECORD 'CHEF'", Screen());
+		Assert.Contains("MISMATCH SERVICE RECORD 'ACCOUNTANT'", Screen());
 		Run("frames 450");
 		Assert.Contains("SHIP LIFE SIGNS: 3 / 800", Screen());
-		Assert.True(Vector3.Distance(Obj("Pilot1").transform.position, ship.transform.position) < gap / 2);
+		Assert.True(Vector3.Distance(Obj("Pilot2").transform.position, ship.transform.position) < gap / 2);
 		Run("frames 300");
-		Assert.False(Obj("Pilot1").activeSelf);
+		Assert.False(Obj("Pilot2").activeSelf);
 		Assert.Equal("MTS-MainShip-OrigSize/0", ship.HostSpriteName);
 		Run("frames 400");
 		Assert.Contains(" CRITICAL ", Screen());
