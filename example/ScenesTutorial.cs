@@ -163,7 +163,7 @@ public static partial class Game
 
         GameObject m = Baddie("MissileTurret", 3.0f, 0.8f, null, false);
         Gun(m, -0.1f, 0, 90);
-        m.AddComponent<MissileShooterBaddie>();
+        m.AddComponent<MissileShooterBaddie>().pattern = new[] { 3f };
 
         GameObject l = Baddie("LaserTurret", 3.2f, -0.9f, null, false);
         Gun(l, -0.1f, 0, 90);
@@ -217,7 +217,7 @@ public static partial class Game
         Sprite(boss, "Boss/0"); Body(boss, true);
         boss.AddComponent<Boss1Brain>().boss_music = MTSSoundManager.AvailableMusic.BossFight2;
         GameObject bm = Baddie("BossMissileTurret", 0.3f, 0.4f, boss.transform, false);
-        bm.tag = "Watch For Destroyed"; Gun(bm, -0.1f, 0, 90); bm.AddComponent<MissileShooterBaddie>();
+        bm.tag = "Watch For Destroyed"; Gun(bm, -0.1f, 0, 90); bm.AddComponent<MissileShooterBaddie>().pattern = new[] { 3f };
         GameObject bl = Baddie("BossLaser", -0.3f, -0.4f, boss.transform, false);
         bl.tag = "Watch For Destroyed"; Gun(bl, -0.1f, 0, 90); bl.AddComponent<LaserShooterBaddie>();
         GameObject ap = Obj("AttachPoint", -0.3f, 0, boss.transform);

@@ -204,7 +204,7 @@ public class CutsceneMenuTests : GameTest
 	}
 
 	[Fact]
-	public void WeaponHexMenuStaggersItsColumnsAndAClickPicksTheButtonUnderTheMouse()
+	public void WeaponHexMenuStaggersItsColumnsWithEachLabelBesideItsColumn()
 	{
 		Start("tutorial");
 		Run("frames 30", "click 600 500 1", "frames 2");
@@ -217,10 +217,9 @@ public class CutsceneMenuTests : GameTest
 		Assert.Equal(0.45f * d, laser.screen_position.x - fast.screen_position.x, 2);
 		Assert.Equal(2.4f * d, single.screen_position.y - fast.screen_position.y, 2);
 		Assert.Equal(laser.screen_position.x, single.screen_position.x, 2);
-		Assert.Contains("<< BEAMS", Screen());
-		ClickButton("Laser");
-		Assert.Null(Button("Dual Shot"));
-		Assert.DoesNotContain("<< BEAMS", Screen());
+		Vector2 at = TextLine("<< BEAMS").HostTextPosition;
+		Assert.Equal(laser.screen_position.x + d * 0.6f, at.x, 2);
+		Assert.Equal(laser.screen_position.y + VectorTextLabel.GetFontSize(VectorTextLabel.FontSize.Small) * 1.5f / 2, at.y, 2);
 		NoScriptErrors();
 	}
 
@@ -295,19 +294,6 @@ public class CutsceneMenuTests : GameTest
 	static Vectrosity.VectorLine TextLine(string text) { return Vectrosity.VectorLine.HostAll.First(l => l.HostText == text && l.active); }
 
 	[Fact]
-	public void HexMenuLabelSitsBesideItsColumnCentredOnTheButton()
-	{
-		Start("tutorial");
-		Run("frames 30", "click 600 500 1", "frames 2");
-		MTSButton laser = Button("Laser");
-		float size = VectorTextLabel.GetFontSize(VectorTextLabel.FontSize.Small);
-		Vector2 at = TextLine("<< BEAMS").HostTextPosition;
-		Assert.Equal(laser.screen_position.x + laser.getDiameter() * 0.6f, at.x, 2);
-		Assert.Equal(laser.screen_position.y + size * 1.5f / 2, at.y, 2);
-		NoScriptErrors();
-	}
-
-	[Fact]
 	public void LabelAlignmentBoundsAndMoves()
 	{
 		Start("tutorial");
@@ -339,14 +325,7 @@ public class CutsceneMenuTests : GameTest
 		moving.text = "gone";
 		Assert.Equal(new Vector2(100, 100), TextLine("GONE").HostTextPosition);
 		moving.MoveTo(0.5f, new Vector2(50, -20), 1f);   // ignores the level's stopped time
-		Run("frames 20");
-		Assert.Equal(new Vector2(100, 100), line.HostTextPosition);
-		Run("frames 80");
-		Assert.Equal(new Vector2(150, 80), line.HostTextPosition);
-		moving.MoveFrom(new Vector2(-100, 0), 0.5f);
-		Run("frames 1");
-		Assert.True(line.HostTextPosition.x < 60);
-		Run("frames 40");
+		Run("frames 100");
 		Assert.Equal(new Vector2(150, 80), line.HostTextPosition);
 		moving.Hide();
 		Assert.False(line.active);

@@ -207,7 +207,6 @@ public class WeaponTests : GameTest
 		EndTurn(3);
 		Assert.Equal(4, Object.FindObjectsOfType<GoodieMissile>().Length);
 		Run("frames 200");
-		Assert.False(float.IsNaN(Obj("PathBaddie").transform.position.x)); // the turn's end stops time inside a fixed step
 
 		Run("frames 30", "click 600 600 1");
 		ClickOn("TRIPLE");

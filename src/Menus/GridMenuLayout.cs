@@ -18,13 +18,11 @@ public class GridMenuLayout : MenuLayout {
 	protected Vector2 scroll = Vector2.zero;	// screen offset added to every cell
 	protected Vector2 grid_top_left;			// screen point of the grid's top left corner
 	protected Vector2 grid_size;				// screen size of the whole grid
-	bool shown;
 
 	// The buttons come shown from MTSButton.SetUp; lay them out now.
 	public virtual void SetButtons(Dictionary<IntPoint, MTSButton> buttons)
 	{
 		this.buttons = buttons;
-		shown = true;
 		LayoutButtons(true);
 	}
 
@@ -69,7 +67,6 @@ public class GridMenuLayout : MenuLayout {
 
 	public override void Show()
 	{
-		shown = true;
 		foreach (MTSButton button in buttons.Values)
 		{
 			button.Show();
@@ -78,7 +75,6 @@ public class GridMenuLayout : MenuLayout {
 
 	public override void Hide()
 	{
-		shown = false;
 		foreach (MTSButton button in buttons.Values)
 		{
 			button.Hide();
@@ -97,17 +93,9 @@ public class GridMenuLayout : MenuLayout {
 	// The old button goes back to its pool; the new one takes its cell.
 	public virtual void ReplaceButton(IntPoint pos, MTSButton new_button)
 	{
-		MTSButton old_button;
-		if (pos == null || !buttons.TryGetValue(pos, out old_button))
-		{
-			return;
-		}
+		MTSButton old_button = buttons[pos];
 		buttons[pos] = new_button;
 		new_button.SetPosition(old_button.screen_position);
-		if (!shown)
-		{
-			new_button.Hide();
-		}
 		old_button.DestroyButton();
 	}
 

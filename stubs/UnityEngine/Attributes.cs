@@ -1,10 +1,8 @@
-// Stand-in for Unity's script attributes (not Unity's code): SerializeField (Instantiate copies such fields),
-// HideInInspector, RequireComponent (AddComponent adds the required ones first).
+// Stand-in for Unity's script attributes (not Unity's code): HideInInspector, RequireComponent (AddComponent adds the required ones first).
 using System;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -22,7 +22,6 @@ namespace UnityEngine
         public ConstantForce constantForce { get { return go.GetComponent<ConstantForce>(); } }
 
         public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
     }
 

@@ -101,7 +101,7 @@ namespace UnityEngine
         static readonly HashSet<Type> baseTypes = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour) };
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
-        // Unity's serialized fields: public or [SerializeField] of a serializable type in the game's classes; in the
+        // Unity's serialized fields: public ones of a serializable type in the game's classes; in the
         // stand-ins' own components every field of a serializable type ([NonSerialized] ones excepted).
         static FieldInfo[] SerializedFields(Type type)
         {
@@ -112,7 +112,7 @@ namespace UnityEngine
             {
                 bool stub = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (stub || f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType))
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (stub || f.IsPublic) && Serializable(f.FieldType))
                         list.Add(f);
             }
             return fieldCache[type] = list.ToArray();

@@ -127,8 +127,6 @@ namespace UnityEngine
     {
         public Collider2D collider;
         public Vector2 point;
-        public Transform transform => collider != null ? collider.transform : null;
-        public static implicit operator bool(RaycastHit2D h) => h.collider != null;
     }
 
     public static class Physics2D

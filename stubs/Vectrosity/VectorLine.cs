@@ -1,5 +1,5 @@
 // Stand-in for Vectrosity's VectorLine (not Vectrosity's code): keeps the points and state src sets;
-// drawing is only recorded, the geometry (splines, rects, ellipses, lengths, points along the line) is real.
+// nothing is drawn, the geometry (splines, rects, ellipses, lengths, points along the line) is real.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,11 +19,8 @@ namespace Vectrosity
         Vector2[] points;
         int version, distVersion = -1;
         float[] distances;          // cumulative length at the end of each segment
-        Color[] segmentColors;
-        float textureScale, textureOffset;
         GameObject owner;           // VectorManager.ObjectSetup: the line dies with this object
         readonly LineType lineType;
-        readonly Joins joins;
         readonly string name;
 
         public bool active = true;
@@ -34,29 +31,25 @@ namespace Vectrosity
         public GameObject vectorObject;
         public Color color { get; set; }
 
-        /// <summary>Host: the text of the last MakeText (null if none), where it stands on screen, how often the line was drawn.</summary>
+        /// <summary>Host: the text of the last MakeText (null if none) and where it stands on screen.</summary>
         public string HostText { get; private set; }
         public Vector2 HostTextPosition => textPosition + (vectorObject != null ? (Vector2)vectorObject.transform.position : Vector2.zero);
-        public int HostDrawCount { get; private set; }
         Vector2 textPosition;
 
         public VectorLine(string name, Vector2[] points, Material material, float width)
-            : this(name, points, Color.white, material, width, LineType.Discrete, Joins.None) { }
+            : this(name, points, Color.white, material, width, LineType.Discrete) { }
         public VectorLine(string name, Vector2[] points, Color color, Material material, float width)
-            : this(name, points, color, material, width, LineType.Discrete, Joins.None) { }
+            : this(name, points, color, material, width, LineType.Discrete) { }
         public VectorLine(string name, Vector2[] points, Material material, float width, LineType lineType, Joins joins)
-            : this(name, points, Color.white, material, width, lineType, joins) { }
-        public VectorLine(string name, Vector2[] points, Color color, Material material, float width, LineType lineType)
-            : this(name, points, color, material, width, lineType, Joins.None) { }
+            : this(name, points, Color.white, material, width, lineType) { }
 
-        VectorLine(string name, Vector2[] points, Color color, Material material, float width, LineType lineType, Joins joins)
+        public VectorLine(string name, Vector2[] points, Color color, Material material, float width, LineType lineType)
         {
             this.name = name;
             this.points = points ?? new Vector2[0];
             this.material = material;
             lineWidth = width;
             this.lineType = lineType;
-            this.joins = joins;
             SetColor(color);
             SetCamera();
             vectorObject = new GameObject(name);
@@ -107,7 +100,7 @@ namespace Vectrosity
 
         internal void SetOwner(GameObject go) { owner = go; }
 
-        public void Draw() { HostDrawCount++; }
+        public void Draw() { }
 
         /// <summary>Sets the points from startIndex on to zero (unused segments of zero length).</summary>
         public void ZeroPoints(int startIndex = 0)
@@ -116,20 +109,14 @@ namespace Vectrosity
             version++;
         }
 
-        public void SetColor(Color c)
-        {
-            color = c;
-            segmentColors = null;
-        }
+        public void SetColor(Color c) { color = c; }
 
         public void SetColorsSmooth(Color[] colors)
         {
-            segmentColors = (Color[])colors.Clone();
             if (colors.Length > 0) color = colors[0];
         }
 
-        public void SetTextureScale(float scale) { SetTextureScale(scale, 0f); }
-        public void SetTextureScale(float scale, float offset) { textureScale = scale; textureOffset = offset; }
+        public void SetTextureScale(float scale, float offset = 0f) { }
 
         public void Resize(Vector2[] newPoints) { points2 = newPoints; }
 

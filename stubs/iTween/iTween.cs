@@ -1,6 +1,6 @@
 // Stand-in for the iTween tweening library (not iTween's code): each tween is an iTween component on its
 // object that changes it over its time on the game clock (delay, islocal, ignoretimescale, easetype) and
-// removes itself when done; ValueTo reports values with onupdate; the camera fade keeps a fade level.
+// removes itself when done; ValueTo reports values with onupdate; the camera fade calls do nothing.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,16 +9,12 @@ public class iTween : MonoBehaviour
 {
     public enum EaseType { linear, easeInQuad, easeOutQuad, easeInOutQuad, easeInExpo, easeOutExpo, easeInOutExpo, easeInCirc, easeOutCirc, easeInOutCirc }
 
-    enum Kind { Move, MoveBy, Rotate, Scale, ShakePosition, ShakeRotation, Value, Fade }
-
-    static GameObject fadeObject;
-    static float fadeLevel;
-    static iTween() { Host.OnReset += () => { fadeObject = null; fadeLevel = 0f; }; }
+    enum Kind { Move, MoveBy, Rotate, Scale, ShakePosition, ShakeRotation, Value }
 
     Kind kind;
     Dictionary<string, object> args;
     float time, delay, elapsed, lastReal, applied;
-    bool isLocal, ignoreTimeScale, started, done;
+    bool isLocal, ignoreTimeScale, begun, done;
     EaseType ease;
     Vector3 from, to;
     Quaternion baseRotation;
@@ -52,34 +48,9 @@ public class iTween : MonoBehaviour
 
     public static Texture2D CameraTexture(Color colour) { return new Texture2D(1, 1); }
 
-    /// <summary>Adds the (single) fade object covering the camera, clear at first.</summary>
-    public static GameObject CameraFadeAdd(Texture2D texture)
-    {
-        if (fadeObject != null) return fadeObject;
-        fadeObject = new GameObject("iTween Camera Fade");
-        fadeLevel = 0f;
-        return fadeObject;
-    }
-
-    public static void CameraFadeFrom(float amount, float time)
-    {
-        if (!FadeReady()) return;
-        fadeLevel = amount;
-        Launch(fadeObject, Kind.Fade, Hash("from", amount, "to", 0f, "time", time, "easetype", EaseType.linear));
-    }
-
-    public static void CameraFadeTo(float amount, float time)
-    {
-        if (!FadeReady()) return;
-        Launch(fadeObject, Kind.Fade, Hash("to", amount, "time", time, "easetype", EaseType.linear));   // from the level it has when it starts
-    }
-
-    static bool FadeReady()
-    {
-        if (fadeObject != null) return true;
-        Debug.LogError("iTween Error: You must first add a camera fade object with CameraFadeAdd() before using camera fading.");
-        return false;
-    }
+    public static void CameraFadeAdd(Texture2D texture) { }
+    public static void CameraFadeFrom(float amount, float time) { }
+    public static void CameraFadeTo(float amount, float time) { }
 
     static iTween Launch(GameObject target, Kind kind, Hashtable table)
     {
@@ -124,7 +95,7 @@ public class iTween : MonoBehaviour
         float now = Time.realtimeSinceStartup;
         float dt = ignoreTimeScale ? now - lastReal : Time.deltaTime;
         lastReal = now;
-        if (!started)
+        if (!begun)
         {
             delay -= dt;
             if (delay > 0) return;
@@ -140,16 +111,16 @@ public class iTween : MonoBehaviour
     // The tween starts: it takes over from running tweens of the same kind and notes where it starts from.
     void Begin()
     {
-        started = true;
+        begun = true;
         foreach (iTween other in GetComponents<iTween>())
-            if (other != this && other.kind == kind && other.started && !other.done) other.Stop();
+            if (other != this && other.kind == kind && other.begun && !other.done) other.Stop();
         switch (kind)
         {
             case Kind.Move: from = Position; to = Target(from); break;
             case Kind.Scale: from = transform.localScale; to = Vector3.Scale(from, Vector("amount")); break;
             case Kind.ShakePosition: from = Position; break;
             case Kind.ShakeRotation: baseRotation = transform.localRotation; break;
-            case Kind.Value: case Kind.Fade: from = new Vector3(Float("from", fadeLevel), 0, 0); to = new Vector3(Float("to", 0f), 0, 0); break;
+            case Kind.Value: from = new Vector3(Float("from", 0f), 0, 0); to = new Vector3(Float("to", 0f), 0, 0); break;
         }
     }
 
@@ -177,7 +148,6 @@ public class iTween : MonoBehaviour
                         receiver.SendMessage((string)name, from.x + (to.x - from.x) * e, SendMessageOptions.DontRequireReceiver);
                     break;
                 }
-            case Kind.Fade: fadeLevel = from.x + (to.x - from.x) * e; break;
         }
         applied = e;
     }

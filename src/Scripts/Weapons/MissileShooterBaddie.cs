@@ -16,7 +16,7 @@ public class MissileShooterBaddie : MonoBehaviour {
 		if (anchorForwardGun == null) {
 			Debug.LogError("No ForwardGun defined for shooting from!");
 		}
-		if (pattern == null || pattern.Length == 0) {
+		if (pattern.Length == 0) {
 			pattern = new float[]{missilesDelaySecond};
 		}
 		StartCoroutine (FiringPattern ());
