@@ -90,6 +90,7 @@ public class RepairTests : GameTest
 		InventoryState cell = ship.inventory.GetSeralizableState()[0];
 		Assert.Equal("FabGravityLens", cell.type);
 		Assert.Equal(FabGeneric.FabricationPriority.LOW, cell.priority);
+		Assert.Contains("\"----------||GRAV LENS||LOW PRI\"", Screen());
 		string[] cycle = new[] { "FabGravityLens", "FabEmpty", "FabMissile" };
 		foreach (string type in cycle)
 		{

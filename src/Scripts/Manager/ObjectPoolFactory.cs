@@ -30,8 +30,10 @@ public class ObjectPoolFactory<T> where T : MonoBehaviour, IPoolableInit {
 		T found = pool.Find(p => p.isAvailable());
 		if (found == null)
 		{
-			// A new copy comes alive (Awake, OnEnable) where it is handed out, not at the prefab's place.
+			// A new copy is made (Awake) where it is handed out, not at the prefab's place,
+			// and waits inactive until Init or SetUp brings it alive (OnEnable) after they set it up.
 			found = ((GameObject)Object.Instantiate(Resources.Load(prefab_name), position, rotation)).GetComponent<T>();
+			found.gameObject.SetActive(false);
 			pool.Add(found);
 		}
 		found.Init(position, rotation);
