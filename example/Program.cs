@@ -6,7 +6,7 @@ public static class Program
         // Saves go to MTS_DATA if set, else to a fresh folder, so each run starts from the same state.
         string data = System.Environment.GetEnvironmentVariable("MTS_DATA");
         if (string.IsNullOrEmpty(data))
-            data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mts-example-" + System.Environment.ProcessId);
+            data = System.IO.Directory.CreateTempSubdirectory("mts-example-").FullName;
         System.IO.Directory.CreateDirectory(data);
         UnityEngine.Host.DataPath = data;
         Game.Setup();

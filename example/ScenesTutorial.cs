@@ -118,11 +118,11 @@ public static partial class Game
         }
     }
 
-    static GameObject Baddie(string name, float x, float y, Transform parent = null, bool destroyOffScreen = true)
+    static GameObject Baddie(string name, float x, float y, Transform parent = null, bool destroyOffScreen = true, bool body2D = true)
     {
         GameObject g = Obj(name, x, y, parent);
         g.layer = BaddieLayer;
-        Sprite(g, "Baddies/0"); Body(g); Box(g, 0.12f, 0.12f);
+        Sprite(g, "Baddies/0"); if (body2D) Body(g); Box(g, 0.12f, 0.12f);
         BaddieDamageModel dm = g.AddComponent<BaddieDamageModel>();
         dm.shieldProfile = new[] { 1f, 0.5f, 1f };
         if (destroyOffScreen) g.AddComponent<BaddieDestroyWhenOffScreen>();
@@ -170,9 +170,10 @@ public static partial class Game
         Gun(l, -0.1f, 0, 90);
         l.AddComponent<LaserShooterBaddie>();
 
-        GameObject cf = Baddie("ForceBaddie", 3.6f, 0.3f);
+        // Unity's ConstantForce needs a (3D) Rigidbody, which cannot stand beside a Rigidbody2D.
+        GameObject cf = Baddie("ForceBaddie", 3.6f, 0.3f, null, true, false);
+        cf.AddComponent<Rigidbody>().mass = 200; // a heavy hull: its push of 100 moves it at 0.5 units/s²
         cf.AddComponent<ConstantForce>();
-        cf.GetComponent<Rigidbody2D>().mass = 200; // a heavy hull: its push of 100 moves it at 0.5 units/s²
         cf.AddComponent<BaddieConstantForceWhenVisible>();
 
         GameObject seg = Obj("Segment", -100, -100); Sprite(seg, "Tail/0"); Body(seg); seg.AddComponent<HingeJoint2D>();

@@ -15,7 +15,9 @@ public class BaddieBulletFactory : ObjectPoolFactory<BaddieBulletMove>
 		ret.SetType (bullet_type);
 		ret.SetBulletSpeed (speed);
 		ret.explosion = explosion_size;
-		ShipThrust.achievements.bullets_fired_at_you++;
+		if (!ret.isAvailable ()) {
+			ShipThrust.achievements.bullets_fired_at_you++;
+		}
 		return ret;
 	}
 

@@ -120,7 +120,7 @@ public class BaddieBulletMove : PoolableMonoBehaviour, IPoolableInit
 
 	private void OnBecameInvisible ()
 	{
-		if (close_call) {
+		if (close_call && !exploded) {
 			ShipThrust.achievements.bullets_dodged++;
 		}
 		go.SetActive (false);

@@ -11,7 +11,7 @@ public class BaddieConstantForceWhenVisible : MonoBehaviour
 		if (!isActive) {
 			return;
 		}
-		constantForce.relativeForce = -transform.right * 100f;
+		constantForce.force = -transform.right * 100f;
 	}
 
 	void OnBecameVisible ()

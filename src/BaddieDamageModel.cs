@@ -40,6 +40,7 @@ public class BaddieDamageModel : MonoBehaviour
 	void Start ()
 	{
 		health = startingHealth;
+		last_health = health;
 	}
 
 	void ApplyDamage (float amount)
@@ -90,7 +91,7 @@ public class BaddieDamageModel : MonoBehaviour
 			} else {
 				ShipThrust.achievements.kills++;
 			}
-			ExplosionFactory.GetExplosion (ExplosionFactory.ExplosionType.MEDIUM, t.position, t.rotation);
+			ExplosionFactory.GetExplosion (explosion, t.position, t.rotation);
 			if (nano_dust) {
 				NanoDustFactory.GetNanoDust (t.position, t.rotation);
 			}
@@ -115,6 +116,7 @@ public class BaddieDamageModel : MonoBehaviour
 		if (shieldLine == null) {
 			shieldLine = new Vectrosity.VectorLine ("Shield Profile", new Vector2[theme.shieldLineLines + 1], theme.shieldLineMaterial, theme.shieldLineThickness, Vectrosity.LineType.Continuous, Vectrosity.Joins.Weld);
 			shieldLine.active = false;
+			Vectrosity.VectorManager.ObjectSetup (gameObject, shieldLine, Vectrosity.Visibility.None, Vectrosity.Brightness.None);
 		}
 		
 		if (!shieldLine.active) {

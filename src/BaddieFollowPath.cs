@@ -28,6 +28,8 @@ public class BaddieFollowPath : TriggerSinkMonoBehaviour
 		set {
 			pixelsThruPath = 0f;
 			lastPixelsThruPath = 0f;
+			Vectrosity.VectorLine old_line = _line;
+			Vectrosity.VectorLine.Destroy (ref old_line);
 			_line = value;
 			RotatePath(rotatepath);
 			rotatepath = 0f;
@@ -70,8 +72,10 @@ public class BaddieFollowPath : TriggerSinkMonoBehaviour
 
 	public void Init ()
 	{
-		if (line == null)
+		if (line == null) {
 			Debug.LogError ("Could not find path called: " + pathName);
+			return;
+		}
 		line.SetColor (MTSTheme.getTheme ().ui_normal);
 		line.material = lineMaterial;
 		line.lineWidth = lineThickness;

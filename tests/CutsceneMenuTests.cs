@@ -135,6 +135,12 @@ public class CutsceneMenuTests : GameTest
 		Assert.False(boss.isPlaying);
 		Assert.True(main.isPlaying);
 		Assert.Equal(1f, main.volume, 3);
+
+		Run("key M");   // boss music starting while muted still pauses the level's
+		MTSSoundManager.instance.BossMusic(MTSSoundManager.AvailableMusic.BossFight2);
+		Run("frames 30", "key M");
+		Assert.True(boss.isPlaying);
+		Assert.False(main.isPlaying);
 		NoScriptErrors();
 	}
 
@@ -266,6 +272,14 @@ public class CutsceneMenuTests : GameTest
 			if (vx == 0.5f) Assert.Equal(new Vector2(612, 384).x, columns[1][0].screen_position.x, 1);
 			circle.Destroy();
 		}
+		// A weapon button's icon comes back with it when its menu is shown again elsewhere.
+		CircleLayout moved = MenuLayout.CreateMenu<CircleLayout>();
+		List<List<MTSButton>> weapon = new List<List<MTSButton>> { new List<MTSButton> { MTSButton.CreateWeaponButton(Vector2.zero, "W", Find<Weapon_Laser>("Ship").icon, null) } };
+		moved.ShowMenu(cam.ScreenToWorldPoint(new Vector2(400, 384)), weapon);
+		Run("frames 2");
+		moved.ShowMenu(cam.ScreenToWorldPoint(new Vector2(600, 384)), weapon);
+		Run("frames 2");
+		Assert.Contains(Vectrosity.VectorLine.HostAll, l => l.ToString().StartsWith("RoundButtonICON:") && l.active);
 		NoScriptErrors();
 	}
 

@@ -121,7 +121,7 @@ public class LevelContentTests : GameTest
 		bool blinked = false;
 		for (int i = 0; i < 20; i++) { Run("frames 1"); blinked |= !eyes.enabled; }
 		Assert.True(blinked);                                        // buddy eyes flash on low power
-		Assert.Equal(3.2f, Mathf.Abs(bg.localScale.x), 3);           // resized to the camera's width
+		Assert.Equal(3.2f, bg.localScale.x, 3);                      // resized to the camera's width, not mirrored
 		TurnsUntil(() => cam.position.x > 0.8f);
 		Assert.Contains("CONTACTS AHEAD.|STAY SHARP.", Screen());   // BuddyComment passed
 		Assert.Equal(cam.position.x * 0.25f, bg.position.x, 3);     // parallax
@@ -276,10 +276,31 @@ public class LevelContentTests : GameTest
 		Vector2 flown = (Vector2)bullet.transform.position - from;
 		Assert.True(flown.magnitude > 0.05f);
 		Assert.InRange(Vector2.Angle(flown, toShip), 0f, 3f);       // aimed at the ship
+		MTSVectorLineSpline path = bullet.GetComponent<BaddieFollowPath>().line;
+		Host.Collide(bullet.gameObject, Obj("SpikeWall"), Vector2.zero);   // back to the pool, then reused
 
 		Find<BulletShooterBaddie>("OutOfCone").cone_of_fire = false;
 		Run("frames 30");
 		Assert.Equal(3, ShipThrust.achievements.bullets_fired_at_you);
+		Assert.NotSame(path, bullet.GetComponent<BaddieFollowPath>().line);
+		Assert.DoesNotContain(path, Vectrosity.VectorLine.HostAll);   // its old path freed, not left behind
+		NoScriptErrors();
+	}
+
+	[Fact]
+	public void AnEmptyFiringPatternOrSweepIdlesWithoutHangingTheGame()
+	{
+		StartTutorial();
+		GameObject parent = new GameObject("Turret");
+		parent.AddComponent<MeshRenderer>();                         // on screen at the ship's start
+		GameObject point = new GameObject("EmptyPattern");
+		point.transform.parent = parent.transform;
+		point.AddComponent<AttachPointBullet>().pattern = new float[0];
+		new GameObject("StillArm").AddComponent<WaveArm>().sweep_degrees = 0;
+		RunTime();
+		System.Threading.Tasks.Task frames = System.Threading.Tasks.Task.Run(() => Run("frames 60"));
+		Assert.True(frames.Wait(20000));                             // a loop that never yields would never return
+		Assert.Equal(0, ShipThrust.achievements.bullets_fired_at_you);
 		NoScriptErrors();
 	}
 }

@@ -132,7 +132,7 @@ public class RepairTests : GameTest
 	[Fact]
 	public void RepairScreenBuysSubsystemsWithDustShowsErrorsSavesAndAutoShotGatesTheNormalShot()
 	{
-		Start("greenlight_1", () => new SubsystemStatus { total_nanodust = 8, auto_shot = false }.Save());   // an earlier game's save
+		Start("greenlight_1", () => new SubsystemStatus { total_nanodust = 3, auto_shot = false }.Save());   // an earlier game's save: 3 and 5 back for the auto shot
 		Run("frames 30");
 		Assert.Equal(ShipState.Repair, Find<ShipThrust>("Ship").getShipState());
 		Assert.Contains("\"NANODUST: 8\"", Screen());
@@ -200,15 +200,20 @@ public class RepairTests : GameTest
 		s.med_shot_power = true;
 		s.high_shot_power = true;
 		Assert.Equal(10f, s.nanodust);
-		s.auto_shot = false;   // giving one up refunds nothing
-		Assert.Throws<SubsystemStatus.PrereqNotMet>(() => s.smart_shot = true);
-		s.auto_shot = true;
+		for (int i = 0; i < 3; i++) { s.high_shot_power = false; s.high_shot_power = true; }   // giving one up refunds it
+		Assert.Equal(10f, s.nanodust);
 		s.smart_shot = true;
-		Assert.Equal(0f, s.nanodust);
+		s.auto_shot = false;   // what needs it goes too
+		Assert.False(s.smart_shot);
+		Assert.Throws<SubsystemStatus.PrereqNotMet>(() => s.smart_shot = true);
 		s.low_shot_power = false;
-		Assert.Throws<SubsystemStatus.NotEnoughNanoDust>(() => s.low_shot_power = true);
-		Assert.False(s.low_shot_power);
-		Assert.Equal(0f, s.nanodust);
+		Assert.Equal(new[] { false, false }, new[] { s.med_shot_power, s.high_shot_power });
+		Assert.Equal(30f, s.nanodust);
+
+		SubsystemStatus poor = new SubsystemStatus { total_nanodust = 4 };
+		Assert.Throws<SubsystemStatus.NotEnoughNanoDust>(() => poor.med_shot_power = true);
+		Assert.False(poor.med_shot_power);
+		Assert.Equal(4f, poor.nanodust);
 	}
 
 	[Fact]

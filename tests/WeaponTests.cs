@@ -219,7 +219,8 @@ public class WeaponTests : GameTest
 		Run("frames 30", "click 600 600 1", "frames 5");
 		Assert.Matches(@"^Missile\n\d+\.\d\d s$", Button("Missile").text);
 		Assert.Equal(MTSTheme.getTheme().ui_lowlight, Button("Missile").target_colour);
-		ClickOn("Missile");
+		Assert.Null(Button("Missile").clickDelegate);   // none left to fire
+		Run("click 600 600 1", "frames 5");
 		Vector2 s = ScreenOf(ship.gameObject);
 		Run("drag " + At(s) + " " + At(s + new Vector2(150, 0)));
 		EndTurn(3);

@@ -152,6 +152,8 @@ public class SubsystemStatus
             } 
             else 
             {
+                smart_shot = false;
+                used_nanodust -= auto_shot_nanodust_cost;
                 _auto_shot = false;
             }
         }
@@ -180,6 +182,7 @@ public class SubsystemStatus
             } 
             else 
             {
+                used_nanodust -= smart_shot_nanodust_cost;
                 _smart_shot = false;
             }
         }
@@ -204,6 +207,8 @@ public class SubsystemStatus
             } 
             else 
             {
+                med_shot_power = false;
+                used_nanodust -= low_shot_power_nanodust_cost;
                 _low_shot_power = false;
             }
         }
@@ -232,6 +237,8 @@ public class SubsystemStatus
             } 
             else 
             {
+                high_shot_power = false;
+                used_nanodust -= med_shot_power_nanodust_cost;
                 _med_shot_power = false;
             }
         }
@@ -260,6 +267,7 @@ public class SubsystemStatus
             } 
             else 
             {
+                used_nanodust -= high_shot_power_nanodust_cost;
                 _high_shot_power = false;
             }
         }

@@ -276,6 +276,7 @@ public class DashboardScript : MonoBehaviour
                     }
                 }
 
+                distance = Vector2.Distance(repairBuddy.transform.position, ShipThrust.gamestate.rightDamage[i].position);
                 if (ShipThrust.gamestate.rightDamage[i].health < 1.0f)
                 {
                     if (ret_val == null || distance < min_distance)
@@ -405,9 +406,8 @@ public class DashboardScript : MonoBehaviour
                         a.UpdateAnimation(delta);
                     }
                 }
-
-                lastTime = Time.realtimeSinceStartup;
             }
+            lastTime = Time.realtimeSinceStartup;
 
             yield return 0;
         }

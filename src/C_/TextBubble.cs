@@ -106,6 +106,7 @@ public class TextBubble : MonoBehaviour
         }
         if (saying != null)
         {
+            textTime = Time.realtimeSinceStartup;
             int typed = Mathf.Min(saying.Length, 1 + (int)((Time.realtimeSinceStartup - sayingSince) * charactersPerSecond));
             lines[lines.Count - 1] = saying.Substring(0, typed);
             if (typed == saying.Length)

@@ -4,7 +4,7 @@ using Vectrosity;
 
 public class CircleLayout : BaseMenuLayout {
 	public float radius = 100;
-	Rect screenBounds = new Rect(0.1f, 0.1f, 0.9f, 0.9f);
+	Rect screenBounds = new Rect(0.1f, 0.1f, 0.8f, 0.8f);
 
 	public override void ShowMenu(Vector2 position, List<List<MTSButton>> buttons){
 		HideMenu();

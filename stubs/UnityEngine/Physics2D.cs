@@ -1,5 +1,5 @@
 // Stand-in for Unity's 2D physics (not Unity's code): Rigidbody2D, Collider2D, BoxCollider2D, PolygonCollider2D,
-// HingeJoint2D, ConstantForce, Collision2D, ContactPoint2D, RaycastHit2D, Physics2D, plus the 3D Collider src touches.
+// HingeJoint2D, Collision2D, ContactPoint2D, RaycastHit2D, Physics2D, plus the 3D Collider, Rigidbody and ConstantForce src touches.
 // Plain: bodies move by velocity (forces and gravity change it) each fixed step; queries are answered
 // geometrically from the colliders' world outlines; contacts are delivered by the host (Host.Collide/Trigger).
 using System;
@@ -45,7 +45,14 @@ namespace UnityEngine
         public Vector2 anchor;   // local point pinned to the connected body's position
     }
 
-    // Unity's (3D) ConstantForce: here it pushes the object's Rigidbody2D each fixed step
+    // Unity's 3D Rigidbody, plainly: its ConstantForce moves it (below); no gravity, no contacts.
+    public class Rigidbody : Component
+    {
+        internal Vector3 velocity;
+        public float mass = 1f;
+    }
+
+    // Unity's (3D) ConstantForce: as in Unity it pushes the object's (3D) Rigidbody each fixed step
     // with force (world) plus relativeForce (turned by the object's rotation).
     public class ConstantForce : Behaviour
     {
@@ -208,8 +215,12 @@ namespace UnityEngine
         {
             ConstantForce.all.RemoveAll(c => c == null);
             foreach (var cf in ConstantForce.all)
-                if (cf.enabled && cf.gameObject.activeInHierarchy && cf.rigidbody2D != null)
-                    cf.rigidbody2D.AddForce(cf.force + cf.transform.rotation * cf.relativeForce);
+            {
+                var body = cf.GetComponent<Rigidbody>();
+                if (!cf.enabled || !cf.gameObject.activeInHierarchy || body == null) continue;
+                body.velocity += (cf.force + cf.transform.rotation * cf.relativeForce) / body.mass * dt;
+                body.transform.position += body.velocity * dt;
+            }
             Rigidbody2D.all.RemoveAll(r => r == null);
             foreach (var rb in Rigidbody2D.all.ToArray())
                 if (rb != null && rb.gameObject.activeInHierarchy) rb.Step(dt);

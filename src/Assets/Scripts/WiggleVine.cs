@@ -35,5 +35,6 @@ public class WiggleVine : MonoBehaviour {
 			t.localRotation = new_rotation;
 			yield return new WaitForSeconds(0.1f);
 		}
+		StartCoroutine(Wiggle());
 	}
 }

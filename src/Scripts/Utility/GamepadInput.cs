@@ -351,7 +351,7 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
     public Color target_colour = Color.white;
     public void SetColour(Color c)
     {
-        if (colour == c)
+        if (orig_colour == c)
         {
             return;
         }
@@ -790,6 +790,10 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
         {
             slider_line.active = true;
         }
+        if (lineIcon != null)
+        {
+            lineIcon.active = true;
+        }
         dirty = true;
     }
 
@@ -940,6 +944,7 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
 
         MTSButton selectedButton;
         float timeOfLastClick = -1000;
+        MTSButton buttonOfLastClick;
         public bool handleOnGUI()
         {
             bool handled = false;
@@ -969,16 +974,17 @@ public class MTSButton : PoolableMonoBehaviour, IMTSButton, IPoolableInit
                     }
                     if (selectedButton != null && !handled)
                     {
-                        if (Time.realtimeSinceStartup - timeOfLastClick < 0.35f)
+                        if (Time.realtimeSinceStartup - timeOfLastClick < 0.35f && selectedButton == buttonOfLastClick)
                         {
-                            timeOfLastClick = 1000;
+                            timeOfLastClick = -1000;
                             selectedButton.handleDoubleClick();
                         }
                         else
                         {
                             selectedButton.handleClick();
+                            timeOfLastClick = Time.realtimeSinceStartup;
+                            buttonOfLastClick = selectedButton;
                         }
-                        timeOfLastClick = Time.realtimeSinceStartup;
                         handled = true;
                     }
                 }

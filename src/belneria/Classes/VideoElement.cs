@@ -7,6 +7,7 @@ public class VideoElement : MonoBehaviour
 	static Camera cam;
 	Transform trans;
 	tk2dSprite sprite;
+	int recordedFrame = -1;
 	
 	public class FrameList : List<FrameElement>
 	{
@@ -38,7 +39,8 @@ public class VideoElement : MonoBehaviour
 	
 	public void FixedUpdate ()
 	{
-		if (playing) return;
+		if (playing || recordedFrame == Time.frameCount) return;
+		recordedFrame = Time.frameCount;
 		if (!movie.ContainsKey (Time.frameCount))
 		{
 			movie[Time.frameCount] = new FrameList ();

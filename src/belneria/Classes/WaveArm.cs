@@ -18,7 +18,7 @@ public class WaveArm : MonoBehaviour {
 		
 		yield return new WaitForSeconds (initial_delay);
 		
-		while (true)
+		while (abs_sweep_degrees > 0)
 		{
 			float progress = 0.0f;
 			while (progress < abs_sweep_degrees)

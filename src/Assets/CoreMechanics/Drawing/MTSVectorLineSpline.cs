@@ -31,6 +31,8 @@ public class MTSVectorLineSpline : VectorLine
         this.material = original.material;
         this.lineWidth = original.lineWidth;
         this.SetColor(original.color);
+        this.enemyLineColour = original.enemyLineColour;
+        this.loop = original.loop;
         this.MakeSpline(this.spline_points.ToArray(), loop);
     }
 

@@ -118,7 +118,7 @@ public class MusicController : MonoBehaviour
     IEnumerator FadeOutAudioSource(AudioSource audio_source, bool immediate = false)
     {
         if (muted)
-            yield break;
+            immediate = true;
 
         if (audio_source.isPlaying)
         {
@@ -157,7 +157,8 @@ public class MusicController : MonoBehaviour
                 while (Time.realtimeSinceStartup < end_time)
                     yield return null;
 
-                audio_source.volume += 0.1f;
+                if (!muted)
+                    audio_source.volume += 0.1f;
             }
 
             Debug.Log("FadeInAudioSource: Start");

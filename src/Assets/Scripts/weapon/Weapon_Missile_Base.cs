@@ -154,6 +154,12 @@ public class Weapon_Missile_Base : MonoBehaviour, IShipWeapon {
 			b.SetColour(theme.ui_lowlight);
 		}
 
+		// No missile to fire, so grey it out.
+		if (total_missiles < 1) {
+			b.clickDelegate = null;
+			b.SetColour (theme.ui_lowlight);
+		}
+
 
 		buttons.Add (b);
 		

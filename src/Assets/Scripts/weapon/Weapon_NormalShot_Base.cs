@@ -142,6 +142,7 @@ public class Weapon_NormalShot_Base : MonoBehaviour, IShipWeapon {
 	public void WeaponPlotTactical(MTSVectorLineSpline path, float movePixelsPerSecond) {
 
 		if (!RepairLogic.subsystemStatus.auto_shot) {
+			WeaponUnplotTactical();
 			return;
 		}
 		if (isActive == false)

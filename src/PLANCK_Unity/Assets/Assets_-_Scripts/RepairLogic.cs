@@ -215,6 +215,8 @@ public class RepairLogic : MonoBehaviour , SubsystemStatus.INanoDustObserver {
         public override void OnNanoDustChange(float nanodust_available) {
             if (!subsystemStatus.auto_shot && nanodust_available < subsystemStatus.auto_shot_nanodust_cost) {
 				textColour = unavailableColour;
+			} else if (!subsystemStatus.auto_shot) {
+				textColour = Color.white;
 			}
 		}
 	}
@@ -238,6 +240,8 @@ public class RepairLogic : MonoBehaviour , SubsystemStatus.INanoDustObserver {
         public override void OnNanoDustChange(float nanodust_available) {
             if (!subsystemStatus.smart_shot && nanodust_available < subsystemStatus.smart_shot_nanodust_cost) {
 				textColour = unavailableColour;
+			} else if (!subsystemStatus.smart_shot) {
+				textColour = Color.white;
 			}
 		}
 	}
@@ -261,6 +265,8 @@ public class RepairLogic : MonoBehaviour , SubsystemStatus.INanoDustObserver {
         public override void OnNanoDustChange(float nanodust_available) {
             if (!subsystemStatus.low_shot_power && nanodust_available < subsystemStatus.low_shot_power_nanodust_cost) {
 				textColour = unavailableColour;
+			} else if (!subsystemStatus.low_shot_power) {
+				textColour = Color.white;
 			}
 		}
 	}
@@ -284,6 +290,8 @@ public class RepairLogic : MonoBehaviour , SubsystemStatus.INanoDustObserver {
         public override void OnNanoDustChange(float nanodust_available) {
             if (!subsystemStatus.med_shot_power && nanodust_available < subsystemStatus.med_shot_power_nanodust_cost) {
 				textColour = unavailableColour;
+			} else if (!subsystemStatus.med_shot_power) {
+				textColour = Color.white;
 			}
 		}
 	}
@@ -309,6 +317,8 @@ public class RepairLogic : MonoBehaviour , SubsystemStatus.INanoDustObserver {
         public override void OnNanoDustChange(float nanodust_available) {
             if (!subsystemStatus.high_shot_power && nanodust_available < subsystemStatus.high_shot_power_nanodust_cost) {
 				textColour = unavailableColour;
+			} else if (!subsystemStatus.high_shot_power) {
+				textColour = Color.white;
 			}
 		}
 	}

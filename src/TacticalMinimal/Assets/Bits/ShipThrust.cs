@@ -1010,12 +1010,12 @@ public class ShipThrust : MonoBehaviour
 		dashboard.gameObject.SetActive(false);
 		StartCoroutine(FlamingTrail());
 
+		setState(ShipState.Dying);
 		ChangeWeapon(null);
 		rigidbody2D.isKinematic = false;
 		rigidbody2D.gravityScale = 10f;
 		rigidbody2D.fixedAngle = false;
 		
-		setState(ShipState.Dying);
 	}
 
 	private IEnumerator FlamingTrail()

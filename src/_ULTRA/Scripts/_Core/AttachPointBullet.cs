@@ -18,7 +18,7 @@ public class AttachPointBullet : MonoBehaviour {
             yield return null;
         }
 
-        while (true) {
+        while (pattern.Length > 0) {
             for (int i = 0; i < pattern.Length; i++) {
                 yield return new WaitForSeconds(pattern[i]);
                 BaddieBulletFactory.GetBullet(bulletPixelsPerSecond,t.position,t.rotation,BaddieBulletFactory.BulletType.NORMAL,ExplosionFactory.ExplosionType.SMALL);

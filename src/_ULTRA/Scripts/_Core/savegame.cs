@@ -28,7 +28,7 @@ public class Achievements
 
     public void SetDisplay(Vector2 position, VectorTextLabel.HorizAlign h_align, VectorTextLabel.VertAlign v_align, Color colour) {
         this.position = position;
-        textLabel = new VectorTextLabel(position, MTSTheme.getTheme().ui_tutorialTextColour,VectorTextLabel.FontSize.Large,string.Empty,h_align,v_align,2);
+        textLabel = new VectorTextLabel(position, colour,VectorTextLabel.FontSize.Large,string.Empty,h_align,v_align,2);
     }
 
     public void Say(string text, string prefix="ACHIEVEMENT: ") {
@@ -152,8 +152,8 @@ public class Achievements
         }
         set {
             if (damage < 5 && value >= 5) { Say("TAKING A BEATING 1 (5+ TOTAL DAMAGE)"); }
-            else if (damage < 20 && value >= 20) { Say("TAKING A BEATING 2 (20+ TOTAL DAMAGE)"); }
-            else if (damage < 50 && value >= 50) { Say("TAKING A BEATING 3 (50+ TOTAL DAMAGE)"); }
+            if (damage < 20 && value >= 20) { Say("TAKING A BEATING 2 (20+ TOTAL DAMAGE)"); }
+            if (damage < 50 && value >= 50) { Say("TAKING A BEATING 3 (50+ TOTAL DAMAGE)"); }
             _damage = value;
         }
     }
