@@ -1,6 +1,7 @@
 // Jobs 12-14: enemies, nanodust pickups and level scripts in the tutorial level, and the rules they rest on
 // (path following along MTSVectorLineSpline, the damage model's single death, the shooter's cone of fire).
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -288,7 +289,7 @@ public class LevelContentTests : GameTest
 	}
 
 	[Fact]
-	public void AnEmptyFiringPatternOrSweepIdlesWithoutHangingTheGame()
+	public async Task AnEmptyFiringPatternOrSweepIdlesWithoutHangingTheGame()
 	{
 		StartTutorial();
 		GameObject parent = new GameObject("Turret");
@@ -298,8 +299,8 @@ public class LevelContentTests : GameTest
 		point.AddComponent<AttachPointBullet>().pattern = new float[0];
 		new GameObject("StillArm").AddComponent<WaveArm>().sweep_degrees = 0;
 		RunTime();
-		System.Threading.Tasks.Task frames = System.Threading.Tasks.Task.Run(() => Run("frames 60"));
-		Assert.True(frames.Wait(20000));                             // a loop that never yields would never return
+		Task frames = Task.Run(() => Run("frames 60"));
+		Assert.Same(frames, await Task.WhenAny(frames, Task.Delay(20000)));   // a loop that never yields would never return
 		Assert.Equal(0, ShipThrust.achievements.bullets_fired_at_you);
 		NoScriptErrors();
 	}
