@@ -11,7 +11,7 @@ public class BaddieBulletFactory : ObjectPoolFactory<BaddieBulletMove>
 	public static BaddieBulletMove GetBullet (float speed, Vector3 position, Quaternion rotation, BulletType bullet_type = BulletType.NORMAL, ExplosionFactory.ExplosionType explosion_size = ExplosionFactory.ExplosionType.NORMAL)
 	{
 		BaddieBulletFactory.batchSize = 50;
-		BaddieBulletMove ret = Get ("BaddieBullet", position, rotation) as BaddieBulletMove;
+		BaddieBulletMove ret = Get ("BaddieBullet", position, rotation);
 		ret.SetType (bullet_type);
 		ret.SetBulletSpeed (speed);
 		ret.explosion = explosion_size;

@@ -105,7 +105,7 @@ public class BaddieDamageModel : MonoBehaviour
 	{
 		if (t != null) {
 			Gizmos.color = Color.green;
-			Gizmos.DrawCube (t.position, new Vector3 (0.1f / startingHealth * (float)health, 0.05f, 0.1f));
+			Gizmos.DrawCube (t.position, new Vector3 (0.1f / startingHealth * health, 0.05f, 0.1f));
 		}
 	}
 

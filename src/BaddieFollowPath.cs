@@ -115,7 +115,7 @@ public class BaddieFollowPath : TriggerSinkMonoBehaviour
 				}
 			}
 			Vector2 aim = aimPoint ();
-			moveDirection = aim - ((((Vector2)line.GetNumPixelsThroughPath (lastPixelsThruPath)) + start_position));
+			moveDirection = aim - (line.GetNumPixelsThroughPath (lastPixelsThruPath) + start_position);
 
 			expected_position = t.position + (Vector3)moveDirection;
 			r2d.velocity = moveDirection * (1f / Time.deltaTime);
@@ -189,7 +189,7 @@ public class BaddieFollowPath : TriggerSinkMonoBehaviour
 
 	public Vector2 aimPoint ()
 	{
-		return (Vector2)line.GetNumPixelsThroughPath (pixelsThruPath) + start_position;
+		return line.GetNumPixelsThroughPath (pixelsThruPath) + start_position;
 	}
 
 	public void RotatePath (float z_angle)

@@ -5,7 +5,7 @@ public class BaddieMissileFactory : ObjectPoolFactory<BaddieMissileMove>
 
 	public static BaddieMissileMove GetMissile (Vector3 position, Quaternion rotation)
 	{
-		return Get ("BaddieMissile", position, rotation) as BaddieMissileMove;
+		return Get ("BaddieMissile", position, rotation);
 	}
 
 }

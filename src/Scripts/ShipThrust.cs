@@ -680,7 +680,7 @@ public class ShipThrust : MonoBehaviour
 					button.DestroyButton(true);
 					title_ai.DestroyText();
 					title_fab.DestroyText();
-					if ((bool)load_checkpoint_button) load_checkpoint_button.DestroyButton(true);
+					if (load_checkpoint_button) load_checkpoint_button.DestroyButton(true);
 					MTSSoundManager.instance.EndBossMusic();
 					adjust_loadout = false;
 					pathDraw.Show();
@@ -1419,7 +1419,7 @@ public class ShipThrust : MonoBehaviour
             notify.speechNoticeFade = true;
             notify.text_colour = theme.ui_normal;
             notify.text_size = VectorTextLabel.FontSize.Large;
-            notify.speechAnchor = ((Component)cam).gameObject; // center screen
+            notify.speechAnchor = cam.gameObject; // center screen
             notify.speechLine = false;
         }
         notify.SetText(text);

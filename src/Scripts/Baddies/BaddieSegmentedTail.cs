@@ -20,7 +20,7 @@ public class BaddieSegmentedTail : MonoBehaviour {
 			else
 				segments[i] = Instantiate(tailPrefab, pos, transform.rotation) as Transform;
 			
-			HingeJoint2D hinge = (HingeJoint2D)segments[i].GetComponent<HingeJoint2D>();
+			HingeJoint2D hinge = segments[i].GetComponent<HingeJoint2D>();
 			hinge.connectedBody = last_rigidbody;
 			hinge.anchor = new Vector3(0, segment_distance, 0);
 			

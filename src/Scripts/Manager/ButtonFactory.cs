@@ -3,6 +3,6 @@ using UnityEngine;
 public class ButtonFactory : ObjectPoolFactory<MTSButton> {
 	public static MTSButton GetButton( Vector3 position, Quaternion rotation )
     {
-        return (MTSButton)ObjectPoolFactory<MTSButton>.Get( "MTSButton", position, rotation );
+        return ObjectPoolFactory<MTSButton>.Get( "MTSButton", position, rotation );
     }
 }

@@ -63,7 +63,7 @@ public class MTSSoundManager
             if (_audioSourceContainer == null)
             {
                 _audioSourceContainer = new GameObject();
-                (_audioSourceContainer as GameObject).AddComponent<MusicController>();
+                _audioSourceContainer.AddComponent<MusicController>();
 
                 GameObject.DontDestroyOnLoad(_audioSourceContainer);
                 _audioSourceContainer.name = "MTSSoundManager: Audio Source Container";
