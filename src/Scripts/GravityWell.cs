@@ -47,11 +47,11 @@ public class GravityWell : MonoBehaviour {
 	IEnumerator timeOut( float time = 5.0f ) {
 		yield return new WaitForSeconds(time-1.0f);
 		
-		int t = 0;
-		while( t < 10 ) {
+		int blinks = 0;
+		while( blinks < 10 ) {
 			sprite.renderer.enabled = !sprite.renderer.enabled;
 			yield return new WaitForSeconds(0.1f);
-			t++;
+			blinks++;
 		}
 		
 		GameObject.Destroy(gameObject);

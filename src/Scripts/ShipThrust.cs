@@ -84,11 +84,11 @@ public class ShipThrust : MonoBehaviour
 
 			if( value < 0 )
 			{
-				float foo = gamestate.shield_power;
+				float pre_value = gamestate.shield_power;
 				gamestate.shield_power = 0;
 				if( dashboard != null )
 					dashboard.UpdateLightLevels();
-				throw new ShieldPowerCappedException(this, foo, value);
+				throw new ShieldPowerCappedException(this, pre_value, value);
 			}
 			else if( value > 1)
 			{
@@ -122,19 +122,19 @@ public class ShipThrust : MonoBehaviour
 
 			if( value < 0 )
 			{
-				float foo = gamestate.gun_power;
+				float pre_value = gamestate.gun_power;
 				gamestate.gun_power = 0;
 				if( dashboard != null )
 					dashboard.UpdateLightLevels();
-				throw new GunPowerCappedException(this, foo, value);
+				throw new GunPowerCappedException(this, pre_value, value);
 			}
 			else if( value > 1)
 			{
-				float foo = gamestate.gun_power;
+				float pre_value = gamestate.gun_power;
 				gamestate.gun_power = 1;
 				if( dashboard != null )
 					dashboard.UpdateLightLevels();
-				throw new GunPowerCappedException(this, foo, value - gamestate.gun_power);
+				throw new GunPowerCappedException(this, pre_value, value - gamestate.gun_power);
 			}
 			gamestate.gun_power = value;
 			if( dashboard != null )
@@ -641,7 +641,7 @@ public class ShipThrust : MonoBehaviour
 			MenuLayout repair_ai_menu = dashboard.FabricationMenu();
 			inventory.Show();
 
-			MTSButton new_player_rezzed_button = MTSButton.CreateStyleButton(cam.ViewportToScreenPoint(new Vector3(0.93f, 0.7f, 0)), "Title\nScreen", MTSButton.Style.ROUND,
+			MTSButton title_screen_button = MTSButton.CreateStyleButton(cam.ViewportToScreenPoint(new Vector3(0.93f, 0.7f, 0)), "Title\nScreen", MTSButton.Style.ROUND,
 				new ClickDelegate(delegate( MTSButton button )
 				{
 					StartTime(false);
@@ -649,7 +649,7 @@ public class ShipThrust : MonoBehaviour
 					Application.LoadLevel("titlescreen");
 				})
 			);
-			new_player_rezzed_button.depth = 10;
+			title_screen_button.depth = 10;
 
 			MTSButton load_checkpoint_button = null;
 			OnOverOutDelegate btnOverTooltip = delegate(MTSButton button, bool over) {
@@ -676,7 +676,7 @@ public class ShipThrust : MonoBehaviour
 					MTSSoundManager.instance.UIButtonPressed();
 					inventory.Hide();
 					repair_ai_menu.Destroy();
-					new_player_rezzed_button.DestroyButton(true);
+					title_screen_button.DestroyButton(true);
 					button.DestroyButton(true);
 					title_ai.DestroyText();
 					title_fab.DestroyText();
@@ -698,7 +698,7 @@ public class ShipThrust : MonoBehaviour
 					inventory.Hide();
 					repair_ai_menu.Hide();
 					button.Hide();
-					new_player_rezzed_button.Hide();
+					title_screen_button.Hide();
 					doneButton.Hide();
 					title_ai.DestroyText();
 					title_fab.DestroyText();
@@ -1345,16 +1345,16 @@ public class ShipThrust : MonoBehaviour
 	#region Mouse Interface
 	private void clampDeltaToBounds(ref Vector2 delta, Vector2 position, float buffer_size, bool half_way = false)
 	{
-		float sqDist = pathDraw.line.GetLengthSP() / (moveSpeed);
-		sqDist = pathDraw.line.GetLengthSP(); // page width independant
+		float path_length = pathDraw.line.GetLengthSP() / (moveSpeed);
+		path_length = pathDraw.line.GetLengthSP(); // page width independant
 		float scrollDelta = 0;
 		if( !half_way )
 		{
-			scrollDelta = sqDist * constantMoveSpeed;
+			scrollDelta = path_length * constantMoveSpeed;
 		}
 		else
 		{
-			scrollDelta = (sqDist/2f) * constantMoveSpeed;
+			scrollDelta = (path_length/2f) * constantMoveSpeed;
 		}
 
 		Vector2 top_left = (Vector2)cam.ViewportToScreenPoint(new Vector2(0.05f, 1+0));

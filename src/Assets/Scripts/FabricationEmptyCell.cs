@@ -222,8 +222,8 @@ public class FabGravityLensFactory : ObjectPoolFactory<FabGravityLens>
 	public static FabGravityLens GetFabGravityLensButton(ShipInventory click_grid)
 	{
 		MTSTheme theme = MTSTheme.getTheme();
-		FabGravityLens fm = Get("FabGravityLens", Vector2.zero);
-		fm.SetUp(
+		FabGravityLens fgl = Get("FabGravityLens", Vector2.zero);
+		fgl.SetUp(
 			Vector2.zero, 
 			click_grid.GetCellWidth(), 
 			theme.inventoryLineThickness, 
@@ -233,16 +233,16 @@ public class FabGravityLensFactory : ObjectPoolFactory<FabGravityLens>
 			"GRAV LENS",
 			true,
 			delegate(MTSButton a) {
-				fm.CellClicked(click_grid);
+				fgl.CellClicked(click_grid);
 			},
 			null,
 			null,
 			10, false,
-			fm.iconMaterial
+			fgl.iconMaterial
 		);
-		fm.FabInit();
-		fm.onOverOutDelegate = click_grid.on_over_out;
-		return fm;
+		fgl.FabInit();
+		fgl.onOverOutDelegate = click_grid.on_over_out;
+		return fgl;
 	}
 
 }
@@ -279,9 +279,9 @@ public class FabGravityLens : FabGeneric {
 					textLabel.colour = MTSTheme.getTheme().ui_normal;
 				if (progress < 1f)
 				{
-					string foo = new string('=', (int)(progress * 10f));
-					foo += new string('-', 10 - (int)(progress * 10f));
-					text = foo + "\n\nGRAV LENS\n\n" + fabrication_priority_string;
+					string progress_text = new string('=', (int)(progress * 10f));
+					progress_text += new string('-', 10 - (int)(progress * 10f));
+					text = progress_text + "\n\nGRAV LENS\n\n" + fabrication_priority_string;
 				}
 				else
 				{
@@ -372,9 +372,9 @@ public class FabMissile : FabGeneric {
 					textLabel.colour = MTSTheme.getTheme().ui_normal;
 				if (progress < 1f)
 				{
-					string foo = new string('=', (int)(progress * 10f));
-					foo += new string('-', 10 - (int)(progress * 10f));
-					text = foo + "\n\nMISSILE\n\n" + fabrication_priority_string;
+					string progress_text = new string('=', (int)(progress * 10f));
+					progress_text += new string('-', 10 - (int)(progress * 10f));
+					text = progress_text + "\n\nMISSILE\n\n" + fabrication_priority_string;
 				}
 				else
 				{

@@ -7,10 +7,10 @@ public class Boss1Brain : BossBrain {
 	List<GameObject> watch_for_destroyed = new List<GameObject>();
 
 	void FindDestroyables(Transform search_t){
-		foreach (Transform tt in search_t){
-			FindDestroyables(tt);
-			if (tt.tag == "Watch For Destroyed"){
-				watch_for_destroyed.Add(tt.gameObject);
+		foreach (Transform child_t in search_t){
+			FindDestroyables(child_t);
+			if (child_t.tag == "Watch For Destroyed"){
+				watch_for_destroyed.Add(child_t.gameObject);
 			}
 		}
 	}

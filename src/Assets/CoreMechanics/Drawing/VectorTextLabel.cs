@@ -208,9 +208,9 @@ public class VectorTextLabel {
 		iTween.MoveFrom(textLineShadow.vectorObject, iTween.Hash("time", time, "ignoretimescale", true, "position", new Vector3(from_pos.x, from_pos.y, textLine.vectorObject.transform.position.z)));
 	}
 	
-	public void MoveTo(float delay, Vector2 from_pos, float time) {
-		iTween.MoveTo(textLine.vectorObject, iTween.Hash("easetype", "linear", "delay", delay, "time", time, "ignoretimescale", true, "position", new Vector3(from_pos.x, from_pos.y, textLine.vectorObject.transform.position.z)));
-		iTween.MoveTo(textLineShadow.vectorObject, iTween.Hash("easetype", "linear", "delay", delay, "time", time, "ignoretimescale", true, "position", new Vector3(from_pos.x, from_pos.y, textLine.vectorObject.transform.position.z)));
+	public void MoveTo(float delay, Vector2 to_pos, float time) {
+		iTween.MoveTo(textLine.vectorObject, iTween.Hash("easetype", "linear", "delay", delay, "time", time, "ignoretimescale", true, "position", new Vector3(to_pos.x, to_pos.y, textLine.vectorObject.transform.position.z)));
+		iTween.MoveTo(textLineShadow.vectorObject, iTween.Hash("easetype", "linear", "delay", delay, "time", time, "ignoretimescale", true, "position", new Vector3(to_pos.x, to_pos.y, textLine.vectorObject.transform.position.z)));
 	}
 	
 	public Rect getScreenBounds(float buffer = 0) {

@@ -38,7 +38,7 @@ public class Weapon_Bomb_Base : MonoBehaviour, IShipWeapon
 	public void StartFiring () {		
 		ship.inventory.Consume <FabGravityLens> (1);
 		
-		float require = baseRadius;
+		float radius = baseRadius;
 		float power_consumption = ship.shieldPower / 2f;
 		
 		try {
@@ -47,16 +47,16 @@ public class Weapon_Bomb_Base : MonoBehaviour, IShipWeapon
 		catch (ShipThrust.ShieldPowerCappedException spc) {
 			spc.revertToPreCappedValue ();
 		}
-		require = baseRadius * power_consumption;
+		radius = baseRadius * power_consumption;
 		
 		GameObject bombGO = Instantiate(prefabGravityWell, new Vector3(explodePos.x, explodePos.y, -1.0f), transform.rotation) as GameObject;
 		GravityWell bomb = bombGO.GetComponent <GravityWell> ();
 		
-		SetBombValues (bomb, require, basePower);
+		SetBombValues (bomb, radius, basePower);
 		
 		ShipThrust.achievements.gravity_fired = ShipThrust.achievements.gravity_fired + 1;
 		
-		MTSButton sizer = MTSButton.CreateWeaponDragTargetButtonWithSizer (ship.cam.WorldToScreenPoint (explodePos), require, 
+		MTSButton sizer = MTSButton.CreateWeaponDragTargetButtonWithSizer (ship.cam.WorldToScreenPoint (explodePos), radius, 
 		 delegate (MTSButton button, Vector2 delta) {
 			button.SetDeltaPosition (delta);
 			bomb.transform.position = new Vector3 (button.transform.position.x, button.transform.position.y, -1.0f);

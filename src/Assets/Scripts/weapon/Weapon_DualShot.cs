@@ -38,16 +38,16 @@ public class Weapon_DualShot : Weapon_NormalShot_Base {
 	
 	protected override void Fire () {
 		ship.gunPower -= shot_power_cost;
-		Quaternion rotation = anchorForwardGun.rotation;
-		rotation.eulerAngles += new Vector3 (0, 0, angle);
-		Quaternion rotation2 = anchorForwardGun.rotation;
-		rotation2.eulerAngles += new Vector3 (0, 0, -angle);
+		Quaternion rightRotation = anchorForwardGun.rotation;
+		rightRotation.eulerAngles += new Vector3 (0, 0, angle);
+		Quaternion leftRotation = anchorForwardGun.rotation;
+		leftRotation.eulerAngles += new Vector3 (0, 0, -angle);
 		if (ship.gunPower >= 0.5f) {
-			BulletFactory.GetBulletStrong (anchorForwardGun.position, rotation);
-			BulletFactory.GetBulletStrong (anchorForwardGun.position, rotation2);
+			BulletFactory.GetBulletStrong (anchorForwardGun.position, rightRotation);
+			BulletFactory.GetBulletStrong (anchorForwardGun.position, leftRotation);
 		} else {
-			BulletFactory.GetBulletWeak (anchorForwardGun.position, rotation);
-			BulletFactory.GetBulletWeak (anchorForwardGun.position, rotation2);
+			BulletFactory.GetBulletWeak (anchorForwardGun.position, rightRotation);
+			BulletFactory.GetBulletWeak (anchorForwardGun.position, leftRotation);
 		}
 	}
 }

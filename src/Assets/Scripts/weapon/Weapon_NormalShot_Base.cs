@@ -173,10 +173,10 @@ public class Weapon_NormalShot_Base : MonoBehaviour, IShipWeapon {
 			along = 0;
 		}
 		
-		float bullet_length = BulletFactory.speed;
+		float bullet_speed = BulletFactory.speed;
 		
 		while (along <= pathLength) {
-			float length = (pathLength - along) * (1 / movePixelsPerSecond) * bullet_length;
+			float length = (pathLength - along) * (1 / movePixelsPerSecond) * bullet_speed;
 			
 			AddLines(path.GetNumPixelsThroughPath(along) + (Vector2) (anchorForwardGun.position-t.position), length, ref line_index);
 			along += pixelStep;
