@@ -233,8 +233,7 @@ public class ShipInventory : GridMenuLayout {
 					{
 							fabAnim[i].Play("Waiting");
 							fabAnim[i].Resume();
-							FabGeneric diddy = fg;
-							fabricated_observers.ForEach(x => x.Invoke(diddy));
+							fabricated_observers.ForEach(x => x.Invoke(fg));
 					}
 					i++;
 				}

@@ -93,7 +93,6 @@ public class ShipThrust : MonoBehaviour
 			else if( value > 1)
 			{
 				float pre_value = gamestate.shield_power;
-				float remainder = value - 1.0f;
 				gamestate.shield_power = 1;
 				if( dashboard != null )
 					dashboard.UpdateLightLevels();

@@ -63,8 +63,7 @@ public class Weapon_Bomb_Base : MonoBehaviour, IShipWeapon
 			ship.WeaponRequestsUpdateTacLines ();
 		}, 
 		 delegate (MTSButton button, float size) {
-			float desired = size / baseRadius;
-			float change = desired;
+			float change = size / baseRadius;
 
 			//if outside 25% ~ 100%, no.
 			if (size > baseRadius || size < baseRadius * 0.25f) return false;
