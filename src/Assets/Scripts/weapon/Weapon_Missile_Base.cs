@@ -174,7 +174,7 @@ public class Weapon_Missile_Base : MonoBehaviour, IShipWeapon {
 			});
 
 		// Not enough missiles to complete the macro, so grey it out.
-		if (ship.inventory.GetTotalFabricated<FabMissile>() < 3) {
+		if (ship.inventory.GetTotalFabricated<FabMissile>() < (int)Mode.TRI) {
 			b.clickDelegate = null;
 			b.SetColour (theme.ui_lowlight);
 		}
@@ -192,7 +192,7 @@ public class Weapon_Missile_Base : MonoBehaviour, IShipWeapon {
 			});
 
 		// Not enough missiles to complete the macro, so grey it out.
-		if (ship.inventory.GetTotalFabricated<FabMissile>() < 9) {
+		if (ship.inventory.GetTotalFabricated<FabMissile>() < (int)Mode.DEATH_BLOSSOM) {
 			b.clickDelegate = null;
 			b.SetColour (theme.ui_lowlight);
 		}
