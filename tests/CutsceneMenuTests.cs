@@ -1,4 +1,4 @@
-// Jobs 15-20: intro cutscene, title screen, sound and music, recording, menu layouts, text labels.
+// The intro cutscene, title screen, sound and music, recording, menu layouts, text labels.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Jobs 12-14: enemies, nanodust pickups and level scripts in the tutorial level, and the rules they rest on
+// Enemies, nanodust pickups and level scripts in the tutorial level, and the rules they rest on
 // (path following along MTSVectorLineSpline, the damage model's single death, the shooter's cone of fire).
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Jobs 2, 6, 9 and 10: keys in a level, the power core, checkpoints and saves, achievements and the score;
+// Keys in a level, the power core, checkpoints and saves, achievements and the score;
 // then the rules they rest on: power caps, save merges, achievement counting.
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 7, 8 and 11: damage and Repair Buddy, the loadout screen, the subsystem repair screen; and the rules
+// Damage and Repair Buddy, the loadout screen, the subsystem repair screen; and the rules
 // under them (repair-policy exclusivity, subsystem costs and prerequisites, inventory consume and priorities).
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 1: the turn loop of a level.
+// The turn loop of a level.
 using UnityEngine;
 using Xunit;
 

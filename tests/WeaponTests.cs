@@ -1,4 +1,4 @@
-// Jobs 3-5: the weapon menu and the bullet weapons and laser, missiles, gravity bomb and well; and the rules they rest on.
+// The weapon menu and the bullet weapons and laser, missiles, gravity bomb and well; and the rules they rest on.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
