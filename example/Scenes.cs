@@ -46,7 +46,7 @@ public static partial class Game
         tk2dSpriteAnimator a = g.GetComponent<tk2dSpriteAnimator>();
         if (a == null) { a = g.AddComponent<tk2dSpriteAnimator>(); Rend(g); }
         foreach (string c in clips) tk2dSpriteAnimator.HostAddClip(c, frames, 12f, loop);
-        if (a.HostDefaultClip == null && clips.Length > 0) { a.HostDefaultClip = clips[0]; a.HostPlayAutomatically = loop; }
+        if (a.HostDefaultClip == null && clips.Length > 0) { a.HostDefaultClip = clips[0]; a.playAutomatically = loop; }
         return a;
     }
 

@@ -3,10 +3,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class tk2dSpriteAnimationFrame
-{
-    public int spriteId;
-}
+public class tk2dSpriteAnimationFrame { }
 
 public class tk2dSpriteAnimationClip
 {
@@ -28,13 +25,12 @@ public class tk2dSpriteAnimator : MonoBehaviour
     {
         var clip = new tk2dSpriteAnimationClip { name = name, fps = fps, frames = new tk2dSpriteAnimationFrame[frames],
             wrapMode = loop ? tk2dSpriteAnimationClip.WrapMode.Loop : tk2dSpriteAnimationClip.WrapMode.Once };
-        for (int i = 0; i < frames; i++) clip.frames[i] = new tk2dSpriteAnimationFrame { spriteId = i };
         library[name] = clip;
     }
 
     /// <summary>Host (set on the prefab or object): the clip shown before any Play, and whether it plays on Start.</summary>
     public string HostDefaultClip;
-    public bool HostPlayAutomatically;
+    public bool playAutomatically;
 
     tk2dSpriteAnimationClip current;
     float clipTime;     // in frames
@@ -63,7 +59,7 @@ public class tk2dSpriteAnimator : MonoBehaviour
 
     void Start()
     {
-        if (HostPlayAutomatically && CurrentClip != null) Play(CurrentClip.name);
+        if (playAutomatically && CurrentClip != null) Play(CurrentClip.name);
     }
 
     void LateUpdate()
