@@ -15,7 +15,7 @@ namespace UnityEngine
         readonly Transform trans;
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             activeSelf = true;
@@ -23,7 +23,6 @@ namespace UnityEngine
             trans = new Transform();
             Attach(trans);
             Host.objects.Add(this);
-            foreach (Type t in components) AddComponent(t);
         }
 
         public Transform transform { get { return trans; } }

@@ -49,12 +49,11 @@ namespace UnityEngine
             return Host.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<T>().ToArray();
         }
 
-        public static Object Instantiate(Object original) { return Clone(original, null, default(Quaternion)); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, position, rotation); }
 
         // Clones a GameObject hierarchy (or a component's object): new components of the same types (field
         // initialisers run), serialized fields copied, references into the cloned hierarchy pointed at the clones.
-        static Object Clone(Object original, Vector3? pos, Quaternion rot)
+        static Object Clone(Object original, Vector3 pos, Quaternion rot)
         {
             if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -71,7 +70,7 @@ namespace UnityEngine
             {
                 root = CloneTree(src, null, map);
                 root.name = src.name + "(Clone)";
-                if (pos.HasValue) { root.transform.localPosition = pos.Value; root.transform.localRotation = rot; }
+                root.transform.localPosition = pos; root.transform.localRotation = rot;
                 foreach (var kv in map)
                     if (kv.Key is Component && !(kv.Key is Transform))
                     {

@@ -53,14 +53,14 @@ namespace UnityEngine
     }
 
     // Unity's (3D) ConstantForce: as in Unity it pushes the object's (3D) Rigidbody each fixed step
-    // with force (world) plus relativeForce (turned by the object's rotation).
+    // with its force (world).
     public class ConstantForce : Behaviour
     {
         internal static readonly List<ConstantForce> all = new List<ConstantForce>();
         static ConstantForce() { Host.OnReset += () => all.Clear(); }
         public ConstantForce() { all.Add(this); }
 
-        public Vector3 force, relativeForce;
+        public Vector3 force;
     }
 
     // 3D collider: only the switches src sets.
@@ -117,7 +117,6 @@ namespace UnityEngine
     public struct ContactPoint2D
     {
         public Vector2 point;
-        public Vector2 normal;     // points from the other collider towards the receiver
         public Collider2D collider; // the other collider
     }
 
@@ -218,7 +217,7 @@ namespace UnityEngine
             {
                 var body = cf.GetComponent<Rigidbody>();
                 if (!cf.enabled || !cf.gameObject.activeInHierarchy || body == null) continue;
-                body.velocity += (cf.force + cf.transform.rotation * cf.relativeForce) / body.mass * dt;
+                body.velocity += cf.force / body.mass * dt;
                 body.transform.position += body.velocity * dt;
             }
             Rigidbody2D.all.RemoveAll(r => r == null);
@@ -250,12 +249,10 @@ namespace UnityEngine
             var oc = other.GetComponent<Collider2D>();
             Vector2 me = self.transform.position;
             Vector2 p = oc != null ? Physics2D.Closest(me, oc.WorldOutline()) : (Vector2)other.transform.position;
-            var n = (me - p).normalized;
-            if (n == Vector2.zero) n = (me - (Vector2)other.transform.position).normalized;
             return new Collision2D
             {
                 collider = oc, gameObject = other, relativeVelocity = rel,
-                contacts = new[] { new ContactPoint2D { point = p, normal = n, collider = oc } }
+                contacts = new[] { new ContactPoint2D { point = p, collider = oc } }
             };
         }
 

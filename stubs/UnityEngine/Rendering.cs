@@ -15,8 +15,8 @@ namespace UnityEngine
         public Renderer() { all.Add(this); }
 
         public bool enabled = true;
-        // World size at scale 1 used for visibility when the object has no Collider2D (host may set it).
-        public Vector2 size = new Vector2(0.32f, 0.32f);
+        // World size at scale 1 used for visibility when the object has no Collider2D.
+        static readonly Vector2 size = new Vector2(0.32f, 0.32f);
         public bool isVisible { get; private set; }
 
         Material mat;
@@ -66,10 +66,9 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
         public Color color = Color.white;
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public void SetColor(string propertyName, Color c) { if (propertyName == "_Color") color = c; else colors[propertyName] = c; }
         public Color GetColor(string propertyName) => propertyName == "_Color" ? color : colors.TryGetValue(propertyName, out var c) ? c : Color.clear;
     }
